@@ -1,0 +1,55 @@
+using System;
+using CInterface = GARTARO.ImageSdk.CInterface.CFunctions;
+
+namespace GARTARO.ImageSdk
+{
+   /// <summary>
+   /// Holds one set of native decoding flags; each setter writes into the shared flags and returns
+   /// a new wrapper over them, so the instance and its result carry the same values.
+   /// </summary>
+   public class DecodeConfig
+   {
+      internal CInterface.CsC_DecodingFlags mFlags;
+      /// <summary>
+      /// The option argument is not read; only newFlags is kept.
+      /// </summary>
+      internal DecodeConfig(DecodeConfig option, CInterface.CsC_DecodingFlags newFlags)
+      {
+         mFlags = newFlags;
+      }
+      public DecodeConfig()
+      {
+         mFlags = new CInterface.CsC_DecodingFlags();
+      }
+      public BlackClamp BlackClamp { get { return (mFlags.BlackClamp == 1) == true ? BlackClamp.On : BlackClamp.Off; } }
+      public DigitalOffset DigitalOffset { get { return (mFlags.DigitalOffset == 1) == true ? DigitalOffset.Subtract : DigitalOffset.Add; } }
+      public DualExposureOutput dualExposureMode { get { return (DualExposureOutput)mFlags.dualExposureMode; } }
+      public DecodeConfig SetDualExposureOutput(DualExposureOutput mode)
+      {
+         mFlags.dualExposureMode = (int)mode;
+         return new DecodeConfig(this, mFlags);
+      }
+      public DecodeConfig BlackLeveling(BlackClamp clamp = BlackClamp.On, DigitalOffset digitalOffset = DigitalOffset.Subtract)
+      {
+         // Subtracting the digital offset is rejected unless black clamping is on, so Off with
+         // Subtract always throws.
+         if (digitalOffset == DigitalOffset.Subtract && clamp == BlackClamp.Off)
+         {
+            throw new Exception("Black subtract can only be enabled on calibrated data (i.e. BlackClamp = true).");
+         }
+         mFlags.BlackClamp = (clamp == BlackClamp.On) ? (byte)1 : (byte)0;
+         mFlags.DigitalOffset = (digitalOffset == DigitalOffset.Subtract) ? (byte)1 : (byte)0;
+         return new DecodeConfig(this, mFlags);
+      }
+      public virtual SensorBayerOutput ApplyTo(RawImage image, Func<UInt32, byte[]> allocFunction = null)
+      {
+         return image.Decode(this, allocFunction);
+      }
+      public static DecodeConfig Defaults()
+      {
+         // Defaults pass the only combination BlackLeveling demands when subtracting: clamp on,
+         // offset subtracted.
+         return (new DecodeConfig().BlackLeveling(BlackClamp.On, DigitalOffset.Subtract));
+      }
+   }
+}
