@@ -9,20 +9,20 @@ namespace GARTARO.ImageSdk
    /// </summary>
    public class DecodeConfig
    {
-      internal CInterface.CsC_DecodingFlags mFlags;
+      internal CInterface.CFunctions.CsC_DecodingFlags mFlags;
       /// <summary>
       /// The option argument is not read; only newFlags is kept.
       /// </summary>
-      internal DecodeConfig(DecodeConfig option, CInterface.CsC_DecodingFlags newFlags)
+      internal DecodeConfig(DecodeConfig option, CInterface.CFunctions.CsC_DecodingFlags newFlags)
       {
          mFlags = newFlags;
       }
       public DecodeConfig()
       {
-         mFlags = new CInterface.CsC_DecodingFlags();
+         mFlags = new CInterface.CFunctions.CsC_DecodingFlags();
       }
       public BlackClamp BlackClamp { get { return (mFlags.BlackClamp == 1) == true ? BlackClamp.On : BlackClamp.Off; } }
-      public DigitalOffset DigitalOffset { get { return (mFlags.DigitalOffset == 1) == true ? DigitalOffset.Subtract : DigitalOffset.Add; } }
+      public DigitalOffset DigitalOffset { get { return (mFlags.DigitalOffset == 1) == true ? DigitalOffset.Subtract : DigitalOffset.Keep; } }
       public DualExposureOutput dualExposureMode { get { return (DualExposureOutput)mFlags.dualExposureMode; } }
       public DecodeConfig SetDualExposureOutput(DualExposureOutput mode)
       {

@@ -19,7 +19,7 @@ namespace GARTARO.ImageSdk
       public GainMaskGenerator()
       {
          // Any native error here throws, so a constructed instance always holds a created handle.
-         Sdk.ThrowIfError(CInterface.CsC_GainMaskGen_Create(out mPImpl));
+         Sdk.ThrowIfError(CInterface.CFunctions.CsC_GainMaskGen_Create(out mPImpl));
       }
 
       /// <summary>
@@ -28,7 +28,7 @@ namespace GARTARO.ImageSdk
       /// </summary>
       ~GainMaskGenerator()
       {
-         CInterface.CsC_GainMaskGen_Dealloc(mPImpl);
+         CInterface.CFunctions.CsC_GainMaskGen_Dealloc(mPImpl);
          mPImpl = IntPtr.Zero;
       }
 
@@ -37,7 +37,7 @@ namespace GARTARO.ImageSdk
       /// </summary>
       public void SetMaskingType(MaskingType type)
       {
-         Sdk.ThrowIfError(CInterface.CsC_GainMaskGen_SetMaskType(mPImpl, (int)type));
+         Sdk.ThrowIfError(CInterface.CFunctions.CsC_GainMaskGen_SetMaskType(mPImpl, (int)type));
       }
 
       /// <summary>
@@ -47,7 +47,7 @@ namespace GARTARO.ImageSdk
       public MaskingType GetMaskingType()
       {
          int ret;
-         Sdk.ThrowIfError(CInterface.CsC_GainMaskGen_GetMaskType(mPImpl, out ret));
+         Sdk.ThrowIfError(CInterface.CFunctions.CsC_GainMaskGen_GetMaskType(mPImpl, out ret));
          return (MaskingType)ret;
       }
 
@@ -57,7 +57,7 @@ namespace GARTARO.ImageSdk
       /// </summary>
       public void SetScaleFactor(float scale)
       {
-         Sdk.ThrowIfError(CInterface.CsC_GainMaskGen_SetScaleFactor(mPImpl, scale));
+         Sdk.ThrowIfError(CInterface.CFunctions.CsC_GainMaskGen_SetScaleFactor(mPImpl, scale));
       }
       /// <summary>
       /// Returns the sensitivity scaling factor
@@ -65,7 +65,7 @@ namespace GARTARO.ImageSdk
       public float GetScaleFactor()
       {
          float ret;
-         Sdk.ThrowIfError(CInterface.CsC_GainMaskGen_GetScaleFactor(mPImpl, out ret));
+         Sdk.ThrowIfError(CInterface.CFunctions.CsC_GainMaskGen_GetScaleFactor(mPImpl, out ret));
          return ret;
       }
 
@@ -74,7 +74,7 @@ namespace GARTARO.ImageSdk
       /// </summary>
       public void SetEnableDustFix(bool enable)
       {
-         Sdk.ThrowIfError(CInterface.CsC_GainMaskGen_SetEnableDustFix(mPImpl, enable));
+         Sdk.ThrowIfError(CInterface.CFunctions.CsC_GainMaskGen_SetEnableDustFix(mPImpl, enable));
       }
       /// <summary>
       /// Returns whether the dust fix option is enabled or not
@@ -82,7 +82,7 @@ namespace GARTARO.ImageSdk
       public bool GetEnableDustFix()
       {
          bool ret;
-         Sdk.ThrowIfError(CInterface.CsC_GainMaskGen_GetEnableDustFix(mPImpl, out ret));
+         Sdk.ThrowIfError(CInterface.CFunctions.CsC_GainMaskGen_GetEnableDustFix(mPImpl, out ret));
          return ret;
       }
 
@@ -93,7 +93,7 @@ namespace GARTARO.ImageSdk
       /// <param name="gainMaskPath">Path to a file to generate</param>
       public void ComputeGainMask(RawImage image, string gainMaskPath)
       {
-         Sdk.ThrowIfError(CInterface.CsC_GainMaskGen_Compute(image.mImageHandle,
+         Sdk.ThrowIfError(CInterface.CFunctions.CsC_GainMaskGen_Compute(image.mImageHandle,
                      mPImpl,
                      gainMaskPath));
       }

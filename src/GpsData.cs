@@ -68,7 +68,7 @@ namespace GARTARO.ImageSdk
          return output;
       }
 
-      internal static GpsData FromCsC(CInterface.CsC_GpsData raw)
+      internal static GpsData FromCsC(CInterface.CFunctions.CsC_GpsData raw)
       {
          return new GpsData()
          {

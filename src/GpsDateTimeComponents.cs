@@ -97,7 +97,7 @@ namespace GARTARO.ImageSdk
          return sb.ToString();
       }
 
-      internal static GpsDateTimeComponents FromCsC(CInterface.CsC_GpsDateTimeComponents raw)
+      internal static GpsDateTimeComponents FromCsC(CInterface.CFunctions.CsC_GpsDateTimeComponents raw)
       {
          // Native flags are 1 for true; any other value reads as false.
          return new GpsDateTimeComponents()

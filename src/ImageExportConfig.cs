@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using GARTARO.ImageSdk.CInterface;
+using GARTARO.ImageSdk.GeneratedC;
 using static GARTARO.ImageSdk.CInterface.CFunctions;
 
 namespace GARTARO.ImageSdk

@@ -1,4 +1,5 @@
 namespace GARTARO.ImageSdk {
+    namespace GeneratedC {
     /// <summary>
     /// Members after Unknown take consecutive values from 1, so inserting a member renumbers every
     /// later one.
@@ -12,6 +13,7 @@ namespace GARTARO.ImageSdk {
         U32,
         Float32,
         Float64,
+    }
     }
 
     /// <summary>
@@ -228,5 +230,13 @@ namespace GARTARO.ImageSdk {
     {
         Undefined = 0,
         TrueNorth,
+    }
+
+    /// <summary>
+    /// Native status codes; 0 is success.
+    /// </summary>
+    internal enum Status
+    {
+        Ok = 0,
     }
 }

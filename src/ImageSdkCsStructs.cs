@@ -90,9 +90,11 @@ namespace GARTARO.ImageSdk
         Simplified = 3
     }
 
+    namespace GeneratedC {
     public enum CoarseInterpolation
     {
         Unknown = 0,
         Bilinear = 1,
+    }
     }
 }

@@ -13,7 +13,7 @@ namespace GARTARO.ImageSdk
    /// </summary>
    public struct ImageTag
    {
-      internal CInterface.ImageHandle mHandle;
+      internal CInterface.CFunctions.ImageHandle mHandle;
       internal UInt16 mTagId;
       internal UInt16 mType;
       internal UInt32 mCount;
@@ -70,10 +70,10 @@ namespace GARTARO.ImageSdk
                   // another.
                   case TagType.Exif:
                   case TagType.Tiff:
-                     Sdk.ThrowIfError(CInterface.CsC_GetTiffTagData(this.mHandle, mTagId, bufferHandle.AddrOfPinnedObject(), mBytes));
+                     Sdk.ThrowIfError(CInterface.CFunctions.CsC_GetTiffTagData(this.mHandle, mTagId, bufferHandle.AddrOfPinnedObject(), mBytes));
                      break;
                   case TagType.CaptureTag:
-                     Sdk.ThrowIfError(CInterface.CsC_GetCaptureTagData(this.mHandle, mTagId, bufferHandle.AddrOfPinnedObject(), mBytes));
+                     Sdk.ThrowIfError(CInterface.CFunctions.CsC_GetCaptureTagData(this.mHandle, mTagId, bufferHandle.AddrOfPinnedObject(), mBytes));
                      break;
                   default:
                      throw new System.ArgumentOutOfRangeException("The ImageTag's TagType is not supported! Valid tag types are Tiff, Exif and IxdeVik tags");

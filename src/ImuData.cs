@@ -48,7 +48,7 @@ namespace GARTARO.ImageSdk
                 + string.Format(" & Roll: {0}�", Roll.DecimalValue);
       }
 
-      internal static ImuData FromCsC(CInterface.CsC_ImuData raw)
+      internal static ImuData FromCsC(CInterface.CFunctions.CsC_ImuData raw)
       {
          return new ImuData()
          {

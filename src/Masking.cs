@@ -9,7 +9,7 @@ namespace GARTARO.ImageSdk
    public class Masking
    {
 
-      internal CInterface.IceMaskingHandle mIceMaskingHandle = null;
+      internal CInterface.CFunctions.IceMaskingHandle mIceMaskingHandle = null;
 
       void CheckBoundary(uint value)
       {
@@ -32,9 +32,9 @@ namespace GARTARO.ImageSdk
          {
             throw new IOException("Mask file does not exist! (" + path + ")");
          }
-         var mask = new CInterface.IceMaskingHandle();
+         var mask = new CInterface.CFunctions.IceMaskingHandle();
 
-         Sdk.ThrowIfError(CInterface.CsC_MaskingCreateFromFile(path, mask));
+         Sdk.ThrowIfError(CInterface.CFunctions.CsC_MaskingCreateFromFile(path, mask));
          // Checked before storing the handle, so a layout mismatch leaves the object without one.
          CheckBoundary(mask.boundaryCheck);
          mIceMaskingHandle = mask;
@@ -45,7 +45,7 @@ namespace GARTARO.ImageSdk
       /// </summary>
       ~Masking()
       {
-         CInterface.CsC_MaskingDealloc(this.mIceMaskingHandle);
+         CInterface.CFunctions.CsC_MaskingDealloc(this.mIceMaskingHandle);
       }
    }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GARTARO.ImageSdk.CInterface;
+using GARTARO.ImageSdk.GeneratedC;
 
 namespace GARTARO.ImageSdk
 {

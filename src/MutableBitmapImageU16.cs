@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using GARTARO.ImageSdk.CInterface;
+using GARTARO.ImageSdk.GeneratedC;
 
 namespace GARTARO.ImageSdk
 {

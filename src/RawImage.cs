@@ -553,8 +553,8 @@ namespace GARTARO.ImageSdk
                 {
                     // Base and Cred tags are read through the TIFF tag call, while Capture tags
                     // use a separate call. Any other type is rejected before anything native runs.
-                    case TagType.BaseTag:
-                    case TagType.CredTag:
+                    case TagType.Tiff:
+                    case TagType.Exif:
                         Sdk.ThrowIfError(
                             CFunctions.CsC_GetTiffTag(
                                 mImageHandle,
@@ -606,8 +606,8 @@ namespace GARTARO.ImageSdk
             };
             switch (tagId.Type)
             {
-                case TagType.BaseTag:
-                case TagType.CredTag:
+                case TagType.Tiff:
+                case TagType.Exif:
                     ret = CFunctions.CsC_GetTiffTag(
                         mImageHandle,
                         imageTag.mTagId,
@@ -1094,7 +1094,7 @@ namespace GARTARO.ImageSdk
             List<GCHandle> tiffConfigGarbageList = new List<GCHandle>(); //list of garbage handles freed upon return
             // convert pins managed parts of the config and records their handles in the list. They
             // must stay pinned until the native writer returns.
-            CsC_TiffConfig TiffConfigConvert = config.convert(tiffConfigGarbageList);
+            CsC_TiffConfig TiffConfigConvert = config.convert(out tiffConfigGarbageList);
             CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
             ScopedCleanup cleanup = new ScopedCleanup(()=>{
@@ -1124,7 +1124,7 @@ namespace GARTARO.ImageSdk
 			List<GCHandle> tiffConfigGarbageList = new List<GCHandle>(); //list of garbage handles freed upon return
 			// convert pins managed parts of the config and records their handles in the list. They
 			// must stay pinned until the native writer returns.
-			CsC_TiffConfig TiffConfigConvert = config.convert(tiffConfigGarbageList);
+			CsC_TiffConfig TiffConfigConvert = config.convert(out tiffConfigGarbageList);
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
 			ScopedCleanup cleanup = new ScopedCleanup(() => {
@@ -1153,7 +1153,7 @@ namespace GARTARO.ImageSdk
 			List<GCHandle> configGarbageList = new List<GCHandle>(); //list of garbage handles freed upon return
 			// convert pins managed parts of the config and records their handles in the list. They
 			// must stay pinned until the native writer returns.
-			CsC_JpegConfig JpegConfigConvert = config.convert(configGarbageList);
+			CsC_JpegConfig JpegConfigConvert = config.convert(out configGarbageList);
 
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 			
@@ -1185,7 +1185,7 @@ namespace GARTARO.ImageSdk
         public bool WriteAsJpeg(string filename, IBitmapImage bitmap, MetaDataBase db, JpegConfig config)
         {
             List<GCHandle> configGarbageList = new List<GCHandle>(); //list of garbage handles freed upon return
-            CsC_JpegConfig JpegConfigConvert = config.convert(configGarbageList);
+            CsC_JpegConfig JpegConfigConvert = config.convert(out configGarbageList);
 
             CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
@@ -1221,7 +1221,7 @@ namespace GARTARO.ImageSdk
 			List<GCHandle> configGarbageList = new List<GCHandle>(); //list of garbage handles freed upon return
 			// convert pins managed parts of the config and records their handles in the list. They
 			// must stay pinned until the native writer returns.
-			CsC_Jp2Config Jp2ConfigConvert = config.convert(configGarbageList);
+			CsC_Jp2Config Jp2ConfigConvert = config.convert(out configGarbageList);
 
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 			
@@ -1254,7 +1254,7 @@ namespace GARTARO.ImageSdk
 		public bool WriteAsJp2(string filename, IBitmapImage bitmap, MetaDataBase db, Jp2Config config)
 		{
 			List<GCHandle> configGarbageList = new List<GCHandle>();
-			CsC_Jp2Config JpegConfigConvert = config.convert(configGarbageList);
+			CsC_Jp2Config JpegConfigConvert = config.convert(out configGarbageList);
 
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 

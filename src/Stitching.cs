@@ -100,7 +100,7 @@ namespace GARTARO.ImageSdk
 		/// <exception cref="GARTARO.ImageSdk.FailedOperationException"> Couldn't stitch the images. </exception>
 		public HugeBitmapImage DoStitching(RawImage leftImage, IBitmapImage leftBitmap, RawImage rightImage, IBitmapImage rightBitmap, ref StitchingMetrics metrics, ref double outputFocalLength)
 		{
-			// Describes the left input for native code. Every format other than Bit8 is declared
+			// Describes the left input for native code. Every format other than Rgb24 is declared
 			// as 16 bits per sample. Samples per pixel and colour space are fixed for both inputs.
 			CFunctions.CsC_BitmapImageRep leftRep = new CFunctions.CsC_BitmapImageRep()
 				{
@@ -108,7 +108,7 @@ namespace GARTARO.ImageSdk
 					Width = leftBitmap.Width,
 					Height = leftBitmap.Height,
 					ByteSize = (uint)leftBitmap.ByteSize,
-					BitsPerSample = leftBitmap.Format == BitmapFormat.Bit8 ? (ushort)8 : (ushort)16,
+					BitsPerSample = leftBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 					SamplesPerPixel = 3,
 					ColorSpace = 1
 				};
@@ -119,7 +119,7 @@ namespace GARTARO.ImageSdk
 					Width = rightBitmap.Width,
 					Height = rightBitmap.Height,
 					ByteSize = (uint)rightBitmap.ByteSize,
-					BitsPerSample = rightBitmap.Format == BitmapFormat.Bit8 ? (ushort)8 : (ushort)16,
+					BitsPerSample = rightBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 					SamplesPerPixel = 3,
 					ColorSpace = 1
 				};
@@ -186,7 +186,7 @@ namespace GARTARO.ImageSdk
 						// The lambda captures the copied pointer rather than alloc, which is
 						// disposed when the using block ends.
 						result = new HugeBitmapImage(
-							new NativeMemoryRef((ulong)alloc.mNativeMemSize0,
+							new NativeMemoryRef(alloc.mNativeMemSize0,
 							                    memPtr,
 							                    () => CFunctions.CsC_FreeNativeMemory(memPtr)),
 							resRep);
@@ -223,7 +223,7 @@ namespace GARTARO.ImageSdk
 				Width = leftBitmap.Width,
 				Height = leftBitmap.Height,
 				ByteSize = (uint)leftBitmap.ByteSize,
-				BitsPerSample = leftBitmap.Format == BitmapFormat.Bit8 ? (ushort)8 : (ushort)16,
+				BitsPerSample = leftBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 				SamplesPerPixel = 3,
 				ColorSpace = 1
 			};
@@ -234,7 +234,7 @@ namespace GARTARO.ImageSdk
 				Width = rightBitmap.Width,
 				Height = rightBitmap.Height,
 				ByteSize = (uint)rightBitmap.ByteSize,
-				BitsPerSample = rightBitmap.Format == BitmapFormat.Bit8 ? (ushort)8 : (ushort)16,
+				BitsPerSample = rightBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 				SamplesPerPixel = 3,
 				ColorSpace = 1
 			};
@@ -285,7 +285,7 @@ namespace GARTARO.ImageSdk
 						// So when the NativeMemoryRef is released, it has no way of knowing that the bitmap behind is still alive.
 						IntPtr memPtr = alloc.mNativeReference0;
 						result = new HugeBitmapImage(
-							new NativeMemoryRef((ulong)alloc.mNativeMemSize0,
+							new NativeMemoryRef(alloc.mNativeMemSize0,
 						                    memPtr,
 						                    () => CFunctions.CsC_FreeNativeMemory(memPtr)),
 							resRep);
@@ -325,7 +325,7 @@ namespace GARTARO.ImageSdk
 				Width = leftBitmap.Width,
 				Height = leftBitmap.Height,
 				ByteSize = (uint)leftBitmap.ByteSize,
-				BitsPerSample = leftBitmap.Format == BitmapFormat.Bit8 ? (ushort)8 : (ushort)16,
+				BitsPerSample = leftBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 				SamplesPerPixel = 3,
 				ColorSpace = 1
 			};
@@ -336,7 +336,7 @@ namespace GARTARO.ImageSdk
 				Width = rightBitmap.Width,
 				Height = rightBitmap.Height,
 				ByteSize = (uint)rightBitmap.ByteSize,
-				BitsPerSample = rightBitmap.Format == BitmapFormat.Bit8 ? (ushort)8 : (ushort)16,
+				BitsPerSample = rightBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 				SamplesPerPixel = 3,
 				ColorSpace = 1
 			};
@@ -388,7 +388,7 @@ namespace GARTARO.ImageSdk
 						// So when the NativeMemoryRef is released, it has no way of knowing that the bitmap behind is still alive.
 						IntPtr memPtr = alloc.mNativeReference0;
 						result = new HugeBitmapImage(
-							new NativeMemoryRef((ulong)alloc.mNativeMemSize0,
+							new NativeMemoryRef(alloc.mNativeMemSize0,
 						                    memPtr,
 						                    () => CFunctions.CsC_FreeNativeMemory(memPtr)),
 							resRep);

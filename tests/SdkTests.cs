@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using GARTARO.ImageSdk;
+using Xunit;
+
+// The logging handler is process-wide, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GARTARO.ImageSdk.Tests
+{
+    public class SdkTests
+    {
+        [Fact]
+        public void VersionAndBuildInformationReadBack()
+        {
+            Assert.True(Sdk.GetVersion() >= new Version(1, 0, 0));
+            Assert.InRange(Sdk.GetBuildDate(), new DateTime(2020, 1, 1), DateTime.Now.AddDays(1));
+            Assert.StartsWith("g++", Sdk.GetBuildCompiler());
+            Assert.NotEmpty(Sdk.GetBuildHash());
+        }
+
+        [Fact]
+        public void FailingCallThrowsTheStandInsCodeAndMessageAndLogsIt()
+        {
+            var messages = new List<(Sdk.LogMessageLevel, string)>();
+            Sdk.SetLoggingHandler((level, message) => messages.Add((level, message)));
+            try
+            {
+                var ex = Assert.Throws<SdkException>(() => Sdk.SetSensorProfilesLocation("/no/such/folder"));
+                Assert.Equal(4, ex.Code);
+                Assert.Contains("/no/such/folder", ex.Message);
+                Assert.Contains((Sdk.LogMessageLevel.ERROR, ex.Message), messages);
+                Sdk.SetSensorProfilesLocation(Path.GetTempPath());
+            }
+            finally
+            {
+                Sdk.ClearLoggingHandler();
+            }
+            messages.Clear();
+            Assert.Throws<SdkException>(() => Sdk.SetSensorProfilesLocation("/no/such/folder"));
+            Assert.Empty(messages);
+        }
+
+        [Fact]
+        public void MemoryLogReportsTrackedFiguresToThePrinterAndFile()
+        {
+            var messages = new List<string>();
+            Sdk.EnableMemoryTracking(true);
+            Sdk.SetLoggingHandler((level, message) => { if (level == Sdk.LogMessageLevel.INFO) messages.Add(message); });
+            try
+            {
+                Sdk.PrintMemoryLog();
+            }
+            finally
+            {
+                Sdk.ClearLoggingHandler();
+                Sdk.EnableMemoryTracking(false);
+            }
+            Assert.Contains(messages, m => m.Contains("allocations") && m.Contains("peak"));
+            string file = Path.GetTempFileName();
+            Sdk.PrintMemoryLogToFile(file);
+            Assert.Contains("disabled", File.ReadAllText(file));
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void CudaIsReportedMissingAndCannotBeSelected()
+        {
+            Assert.False(Sdk.IsCudaSupported(out string reason));
+            Assert.NotEmpty(reason);
+            Assert.Equal(0, Sdk.GetNumberOfCudaDevice());
+            Assert.Throws<SdkException>(() => Sdk.SetArchitecture(Sdk.Architecture.Cuda));
+            Assert.Throws<SdkException>(() => Sdk.SetCudaDevice(0));
+            Sdk.SetArchitecture(Sdk.Architecture.Cpu);
+            Assert.Equal(Sdk.Architecture.Cpu, Sdk.GetArchitecture());
+        }
+    }
+}
