@@ -134,6 +134,11 @@ public class ConvertConfig
         LuminanceNoiseReductionAmountRange = new ValueRange<float>(range.LuminanceNoiseReductionAmount);
         ColorNoiseReductionAmountRange = new ValueRange<float>(range.ColorNoiseReductionAmount);
         WhiteBalanceGainRange = new ValueRange<float>(range.WhiteBalanceGain);
+        GeometricCorrectionFocalLengthRange = new ValueRange<float>(range.GeometricCorrectionFocalLengthRange);
+        GeometricCorrectionPixelPitchRange = new ValueRange<float>(range.GeometricCorrectionPixelPitchRange);
+        GeometricCorrectionShiftRange = new ValueRange<float>(range.GeometricCorrectionShiftRange);
+        GeometricCorrectionPolinomRange = new ValueRange<float>(range.GeometricCorrectionPolinomRange);
+        GeometricCorrectionAffinityRange = new ValueRange<float>(range.GeometricCorrectionAffinityRange);
         PurpleFringingSuppressionAmountRange = new ValueRange<float>(range.PurpleFringingSuppressionAmountRange);
     }
 

@@ -427,20 +427,20 @@ namespace GARTARO.ImageSdk
 		/// <exception cref="GARTARO.ImageSdk.FailedOperationException"> Couldn't retrieve the fine calibration. </exception>
 		public byte[] GetFineCalibration()
 		{
-			// Starts empty and is replaced through ref by the native call. If the call fails, the
+			// Starts empty and is replaced in its slot by the native call. If the call fails, the
 			// exception leaves before anything is returned.
-			byte[] byteArray = new byte[0];
+			CFunctions.SafeArrayField byteArray = new byte[0];
 
 			try
 			{
-				Sdk.ThrowIfError(CFunctions.CsC_StitchingGetFineCalibration(mStitcher, ref byteArray));
+				Sdk.ThrowIfError(CFunctions.CsC_StitchingGetFineCalibration(mStitcher, byteArray));
 			}
 			catch (Exception e)
 			{
 				throw e;
 			}
 
-			return byteArray;
+			return byteArray.ToBytes();
 		}
 
 		/// <summary>

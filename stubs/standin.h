@@ -2,6 +2,7 @@
 // It implements only the functions that the C# binding in src/CInterface/CFunctions.cs calls,
 // each computing its answer from its input. It is not the SDK's engine.
 #pragma once
+#include <cstddef>
 #include <cstdint>
 #include <cstring>
 #include <string>
@@ -46,6 +47,163 @@ struct BitmapImageRep
     uint32_t boundaryCheck;
 };
 
+struct GeometricCorrection
+{
+    double xp, yp, k1, k2, k3, p1, p2, b1, b2, c, h;
+    int32_t orientation;
+    uint32_t boundaryCheck;
+};
+
+// A one-dimensional array as the C# hands it over (CFunctions.SafeArrayField): a malloc'd block
+// holding this descriptor followed by the elements.
+struct SafeArray
+{
+    uint16_t cDims, fFeatures;
+    uint32_t cbElements, cLocks;
+    void* pvData;
+    uint32_t cElements;
+    int32_t lLbound;
+};
+// A new malloc'd array block of count elements copied from data (zeros when data is NULL).
+SafeArray* newSafeArray(uint32_t elementSize, uint32_t count, const void* data);
+
+// CFunctions.CsC_ConvertingFlags (664 bytes).
+struct ConvertingFlags
+{
+    int32_t version;
+    int32_t canvasClip;
+    uint8_t crop;
+    int32_t x;
+    int32_t y;
+    int32_t width;
+    int32_t height;
+    uint8_t scale;
+    double scaleFactor;
+    int32_t destWidth;
+    int32_t destHeight;
+    BitmapFormatRep outputFormat;
+    int32_t outputColorSpace;
+    uint8_t exposureWarningMaskEnabled;
+    float exposureWarningThresholdOver;
+    float exposureWarningThresholdUnder;
+    uint8_t clipWarningMaskEnabled;
+    int32_t clipWarningCount;
+    uint8_t noiseModelEnabled;
+    float noiseModelP1;
+    float noiseModelP2;
+    uint8_t contrastEnabled;
+    float contrast;
+    uint8_t brightnessEnabled;
+    float brightness;
+    uint8_t saturationEnabled;
+    float saturation;
+    uint8_t exposureEnabled;
+    float exposure;
+    uint8_t gainEnabled;
+    float gain;
+    uint8_t blackLevelEnabled;
+    float blackLevelRed;
+    float blackLevelGreen;
+    float blackLevelBlue;
+    uint8_t midtoneLevelEnabled;
+    float midtoneLevelRed;
+    float midtoneLevelGreen;
+    float midtoneLevelBlue;
+    uint8_t whiteLevelEnabled;
+    float whiteLevelRed;
+    float whiteLevelGreen;
+    float whiteLevelBlue;
+    uint8_t colorBalanceShadowEnabled;
+    float colorBalanceShadowRed;
+    float colorBalanceShadowGreen;
+    float colorBalanceShadowBlue;
+    uint8_t colorBalanceMidtoneEnabled;
+    float colorBalanceMidtoneRed;
+    float colorBalanceMidtoneGreen;
+    float colorBalanceMidtoneBlue;
+    uint8_t colorBalanceHighlightEnabled;
+    float colorBalanceHighlightRed;
+    float colorBalanceHighlightGreen;
+    float colorBalanceHighlightBlue;
+    uint8_t blackLevelTargetEnabled;
+    float blackLevelTargetRed;
+    float blackLevelTargetGreen;
+    float blackLevelTargetBlue;
+    uint8_t whiteLevelTargetEnabled;
+    float whiteLevelTargetRed;
+    float whiteLevelTargetGreen;
+    float whiteLevelTargetBlue;
+    uint8_t sharpeningEnabled;
+    float sharpeningAmount;
+    float sharpeningRadius;
+    float sharpeningThreshold;
+    float haloSuppressionAmount;
+    uint8_t noiseReductionEnabled;
+    float luminanceNoiseReductionAmount;
+    float colorNoiseReductionAmount;
+    uint8_t noiseReductionSinglePixelEnabled;
+    uint8_t noiseReductionPerformanceOptimized;
+    uint8_t clarityEnabled;
+    int32_t clarityMethod;
+    float clarityFactor;
+    uint8_t shadowRecoveryEnabled;
+    float shadowRecovery;
+    uint8_t highlightRecoveryEnabled;
+    float highlightRecovery;
+    uint8_t enableLinearPath;
+    int32_t linearPathType;
+    uint8_t skipAfterDebayering;
+    int32_t polynomialTransformStage;
+    uint8_t polynomialTransformNormalized;
+    float polynomial_ax;
+    float polynomial_bx;
+    float polynomial_cx;
+    float polynomial_ay;
+    float polynomial_by;
+    float polynomial_cy;
+    uint8_t aerialDehazingEnabled;
+    int32_t aerialDehazingAdaptivity;
+    float aerialDehazingBlendingFactor;
+    float aerialDehazingAmount;
+    int32_t orientationMode;
+    uint8_t whiteBalanceGainEnabled;
+    float whiteBalanceGainRed;
+    float whiteBalanceGainGreen;
+    float whiteBalanceGainBlue;
+    int32_t whiteBalanceMode;
+    int32_t whiteBalanceTemperature;
+    float whiteBalanceTint;
+    uint8_t geometricCorrectionCompensationEnabled;
+    float geometricCompensationPressure;
+    uint8_t geometricCorrectionEnabled;
+    int32_t geometricCorrectionMethod;
+    GeometricCorrection geometricCorrection;
+    uint8_t lightFalloffCorrectionEnabled;
+    uint8_t chromaticAberrationCorrectionEnabled;
+    float purpleFringingSuppressionAmount;
+    uint8_t purpleFringingSuppressionEnabled;
+    uint8_t colorAntiAliasingEnabled;
+    uint8_t autoExposureEnabled;
+    uint8_t doRawBlackSubtract;
+    uint8_t doBlackClamp;
+    int32_t dualExposureOutput;
+    SafeArray* redCurve;
+    SafeArray* greenCurve;
+    SafeArray* blueCurve;
+    SafeArray* lumaCurve;
+    SafeArray* rgbCurve;
+    SafeArray* filmCurveFileName;
+    SafeArray* iccProfileFileName;
+    SafeArray* gainMaskFileName;
+    SafeArray* offsetMaskFileName;
+    uint32_t boundaryCheck;
+};
+static_assert(sizeof(ConvertingFlags) == 664, "ConvertingFlags layout");
+static_assert(offsetof(ConvertingFlags, outputFormat) == 48, "outputFormat");
+static_assert(offsetof(ConvertingFlags, geometricCorrection) == 464, "geometricCorrection");
+static_assert(offsetof(ConvertingFlags, redCurve) == 584, "redCurve");
+static_assert(offsetof(ConvertingFlags, boundaryCheck) == 656, "boundaryCheck");
+
 // Records (code, message) as the thread's latest error, sends the message to the printer at
 // ERROR level and returns code.
 int fail(int code, const std::string& message);
@@ -64,3 +222,11 @@ std::u16string toUtf16(const std::string& text);
 // The stand-in's own buffers, counted for memory tracking.
 void* trackedAlloc(size_t n);
 void trackedFree(void* p);
+
+// The format of a BitmapFormat type code (1 Rgb24 ... 11 Float32); typeCode 0 when unknown.
+BitmapFormatRep formatFromCode(int code);
+// Storage bytes of one sample and the number of channels of a format.
+int bytesPerSample(const BitmapFormatRep& format);
+int channelCount(const BitmapFormatRep& format);
+// Describes a tightly packed w x h bitmap of that format (ByteSize = Stride * h).
+void describeBitmap(BitmapImageRep* rep, int w, int h, const BitmapFormatRep& format);

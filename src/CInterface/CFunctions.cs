@@ -440,21 +440,21 @@ namespace GARTARO.ImageSdk.CInterface
             CsC_StitchingMetrics metrics, ref double outputFocalLength);
 
         /// <summary>
-        /// The calibration bytes cross the boundary as a SAFEARRAY of unsigned bytes, not as a
-        /// plain pointer.
+        /// The calibration bytes cross the boundary as a SAFEARRAY-shaped descriptor of unsigned
+        /// bytes (see SafeArrayField), not as a plain pointer.
         /// </summary>
         [DllImport(_BINDINGS_DLL_NAME)]
         public static extern int CsC_StitchingSetFineCalibration(
             System.IntPtr stitcher,
-            [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_UI1)] byte[] byteArray);
+            SafeArrayField byteArray);
 
         /// <summary>
-        /// Passed by reference so native code can replace the managed array with a new one.
+        /// Native code replaces the array in the slot with a new one.
         /// </summary>
         [DllImport(_BINDINGS_DLL_NAME)]
         public static extern int CsC_StitchingGetFineCalibration(
             System.IntPtr stitcher,
-            [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_UI1)] ref byte[] byteArray);
+            [In, Out] SafeArrayField byteArray);
 
         [DllImport(_BINDINGS_DLL_NAME)]
         public static extern int CsC_StitchingGetLastResult(System.IntPtr stitcher);
@@ -1606,6 +1606,74 @@ namespace GARTARO.ImageSdk.CInterface
         /// a field shifts every field after it. Flags are single bytes holding kFalse or kTrue, not
         /// bool, because a bool field would marshal as four bytes.
         /// </summary>
+        /// <summary>
+        /// A one-dimensional array as native code receives it: a pointer slot holding a
+        /// SAFEARRAY-shaped descriptor { uint16 cDims = 1; uint16 fFeatures; uint32 cbElements;
+        /// uint32 cLocks; void* pvData; uint32 cElements; int32 lLbound = 0 } (32 bytes), with the
+        /// elements following it in the same block. The block is malloc'd (NativeMemory.Alloc) and
+        /// owned by this object, which frees it when collected. The copy back of an [In, Out] call
+        /// makes a new object for every slot, so native code that fills a structure leaves a new
+        /// malloc'd block in each slot (copying arrays it keeps) and frees none.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public unsafe class SafeArrayField
+        {
+            public IntPtr descriptor;
+
+            public SafeArrayField() { }
+
+            private SafeArrayField(Array source, int elementSize)
+            {
+                descriptor = (IntPtr)NativeMemory.AllocZeroed((nuint)(32 + source.Length * elementSize));
+                *(ushort*)descriptor = 1;
+                *(uint*)(descriptor + 4) = (uint)elementSize;
+                *(IntPtr*)(descriptor + 16) = descriptor + 32;
+                *(uint*)(descriptor + 24) = (uint)source.Length;
+                GCHandle pin = GCHandle.Alloc(source, GCHandleType.Pinned);
+                Buffer.MemoryCopy((void*)pin.AddrOfPinnedObject(), (void*)(descriptor + 32), source.Length * elementSize, source.Length * elementSize);
+                pin.Free();
+            }
+
+            ~SafeArrayField()
+            {
+                NativeMemory.Free((void*)descriptor);
+            }
+
+            private byte* Data { get { return *(byte**)(descriptor + 16); } }
+
+            private uint ElementSize { get { return *(uint*)(descriptor + 4); } }
+
+            public int Length { get { return descriptor == IntPtr.Zero ? 0 : *(int*)(descriptor + 24); } }
+
+            /// <summary>
+            /// An element of a double, short (read as its UTF-16 code unit) or byte array.
+            /// </summary>
+            public double this[int i]
+            {
+                get
+                {
+                    if ((uint)i >= (uint)Length) throw new IndexOutOfRangeException();
+                    return ElementSize == 8 ? ((double*)Data)[i] : ElementSize == 2 ? ((ushort*)Data)[i] : Data[i];
+                }
+                set
+                {
+                    if ((uint)i >= (uint)Length) throw new IndexOutOfRangeException();
+                    if (ElementSize == 8) ((double*)Data)[i] = value;
+                    else if (ElementSize == 2) ((ushort*)Data)[i] = (ushort)value;
+                    else Data[i] = (byte)value;
+                }
+            }
+
+            public byte[] ToBytes()
+            {
+                return Length == 0 ? new byte[0] : new Span<byte>(Data, Length * (int)ElementSize).ToArray();
+            }
+
+            public static implicit operator SafeArrayField(double[] source) { return new SafeArrayField(source, 8); }
+            public static implicit operator SafeArrayField(short[] source) { return new SafeArrayField(source, 2); }
+            public static implicit operator SafeArrayField(byte[] source) { return new SafeArrayField(source, 1); }
+        }
+
         [StructLayout(LayoutKind.Sequential, Pack = 8)]
         public class CsC_ConvertingFlags
         {
@@ -1909,29 +1977,20 @@ namespace GARTARO.ImageSdk.CInterface
             /// The curves are passed as SAFEARRAYs of doubles. When a curve is null, no array is
             /// passed for it.
             /// </summary>
-            [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_R8)]
-            public double[] redCurve;
-            [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_R8)]
-            public double[] greenCurve;
-            [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_R8)]
-            public double[] blueCurve;
-            [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_R8)]
-            public double[] lumaCurve;
-            [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_R8)]
-            public double[] rgbCurve;
+            public SafeArrayField redCurve;
+            public SafeArrayField greenCurve;
+            public SafeArrayField blueCurve;
+            public SafeArrayField lumaCurve;
+            public SafeArrayField rgbCurve;
             
             /// <summary>
             /// The file names are carried as SAFEARRAYs of 16-bit values, which is one UTF-16 code
             /// unit per element, rather than as strings.
             /// </summary>
-            [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_I2)]
-            public short[] filmCurveFileName;
-            [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_I2)]
-            public short[] iccProfileFileName;
-            [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_I2)]
-            public short[] gainMaskFileName;
-            [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_I2)]
-            public short[] offsetMaskFileName;
+            public SafeArrayField filmCurveFileName;
+            public SafeArrayField iccProfileFileName;
+            public SafeArrayField gainMaskFileName;
+            public SafeArrayField offsetMaskFileName;
 
             /// <summary>
             /// Each type passed to native code ends with this same value. Keep it as the last
