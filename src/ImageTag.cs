@@ -106,7 +106,7 @@ namespace GARTARO.ImageSdk
       /// <summary>
       /// Converts the image tag buffer into a C# Int
       /// </summary>
-      public Int32 IntValue { get { return Convert.ToInt32(this.mValue); } }
+      public Int32 IntValue { get { return unchecked((Int32)this.mValue); } }
 
       /// <summary>
       /// Converts the image tag buffer into a C# unsigned Int

@@ -5,6 +5,7 @@
 #include <cstddef>
 #include <cstdint>
 #include <cstring>
+#include <map>
 #include <string>
 #include <vector>
 
@@ -230,3 +231,42 @@ int bytesPerSample(const BitmapFormatRep& format);
 int channelCount(const BitmapFormatRep& format);
 // Describes a tightly packed w x h bitmap of that format (ByteSize = Stride * h).
 void describeBitmap(BitmapImageRep* rep, int w, int h, const BitmapFormatRep& format);
+
+// One TIFF entry: its type, count and payload in host byte order.
+struct TiffTag
+{
+    uint16_t type;
+    uint32_t count;
+    std::vector<uint8_t> data;
+};
+typedef std::map<uint16_t, TiffTag> Ifd;
+
+// The stand-in's raw file, read (see rawfile.cpp for its format). The IFD maps hold the tags
+// as stored, less the strip and IFD pointer tags, which the writer makes anew.
+struct RawImage
+{
+    Ifd main, sensor, exif, gps, capture;
+    int previewWidth = 0, previewHeight = 0;
+    std::vector<uint8_t> preview;
+    int sensorWidth = 0, sensorHeight = 0;
+    std::vector<uint16_t> sensorData;
+    Rect active = {};
+    std::vector<int32_t> rawHistogram;
+    // Processing state of the later calls.
+    std::map<int, int> histogramRequests;
+    std::map<int, std::vector<int32_t>> histograms;
+    std::map<int, int> histogramChannels;
+    int roundCornerRadius = 0;
+    std::vector<float> gainMask[3], offsetMask[3];
+    int gainMaskWidth = 0, gainMaskHeight = 0, offsetMaskWidth = 0, offsetMaskHeight = 0;
+};
+
+// The image behind a handle, or NULL after recording an invalid-parameter error.
+RawImage* imageOf(Handle* handle);
+int typeSize(uint16_t type);
+// Element i of a numeric tag as a double (rationals divided).
+double tagNumber(const TiffTag& tag, size_t i = 0);
+const TiffTag* findTag(const Ifd& ifd, uint16_t id);
+// Reads a raw file; false with a message when it is not one the stand-in reads.
+bool parseRawFile(const uint8_t* data, size_t size, RawImage& image, std::string& error);
+std::string xmpOf(const RawImage& image);
