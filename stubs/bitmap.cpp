@@ -1,5 +1,7 @@
 // Stand-in for the SDK's native core: bitmap formats and bitmap descriptions.
 #include "standin.h"
+#include <algorithm>
+#include <cmath>
 
 BitmapFormatRep formatFromCode(int code)
 {
@@ -89,4 +91,112 @@ API int CsC_CreateBitmapImageRep(int width, int height, BitmapFormatRep* format,
     }
     describeBitmap(rep, width, height, *format);
     return kOk;
+}
+
+namespace {
+// The fixed format of a type code, or the format as given when it is customized.
+BitmapFormatRep resolved(const BitmapFormatRep& format)
+{
+    return format.typeCode == 9999 || format.typeCode == 0 ? format : formatFromCode(format.typeCode);
+}
+
+double maxOfDepth(int bitDepth)
+{
+    static const double kMax[] = {0, 255, 4095, 65535, 4294967295.0, 1, 1};
+    return kMax[bitDepth];
+}
+
+float componentOf(int component, const float* p, int x, int y)
+{
+    switch (component)
+    {
+    case 1: return p[0];
+    case 2: return p[1];
+    case 3: return p[2];
+    case 6: return 1;
+    case 7: return p[(y & 1) + (x & 1)];
+    default: return 0.2126f * p[0] + 0.7152f * p[1] + 0.0722f * p[2];
+    }
+}
+}
+
+int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatRep& requested, uint32_t colorSpace,
+    Allocator* allocator, int slot, BitmapImageRep* rep)
+{
+    BitmapFormatRep format = resolved(requested);
+    int bytes = bytesPerSample(format), channels = channelCount(format);
+    if (bytes == 0 || channels == 0)
+    {
+        return fail(kInvalidParameter, "the output format has no bit depth or no components");
+    }
+    rep->ColorSpace = colorSpace;
+    describeBitmap(rep, w, h, format);
+    uint8_t* out = (uint8_t*)allocOutput(allocator, (size_t)rep->ByteSize, slot);
+    if (!out)
+    {
+        return fail(kFailed, "out of processing memory");
+    }
+    double top = maxOfDepth(format.bitDepth);
+    bool planar = format.pixelLayout == 2;
+    for (int y = 0; y < h; ++y)
+    {
+        for (int x = 0; x < w; ++x)
+        {
+            size_t i = (size_t)y * w + x;
+            for (int c = 0; c < channels; ++c)
+            {
+                double v = componentOf(format.channel[c], &rgb[3 * i], x, y);
+                uint8_t* p = out + bytes * (planar ? (size_t)c * w * h + i : i * channels + c);
+                double q = std::round(std::min(std::max(v, 0.0), 1.0) * top);
+                switch (format.bitDepth)
+                {
+                case 1: *p = (uint8_t)q; break;
+                case 2: case 3: { uint16_t s = (uint16_t)q; memcpy(p, &s, 2); break; }
+                case 4: { uint32_t s = (uint32_t)q; memcpy(p, &s, 4); break; }
+                case 5: { float s = (float)std::max(v, 0.0); memcpy(p, &s, 4); break; }
+                default: { double s = std::max(v, 0.0); memcpy(p, &s, 8); }
+                }
+            }
+        }
+    }
+    return kOk;
+}
+
+bool readBitmap(const BitmapImageRep* rep, const uint8_t* data, std::vector<float>& rgb)
+{
+    BitmapFormatRep format = resolved(rep->Format);
+    int bytes = bytesPerSample(format), channels = channelCount(format), w = rep->Width, h = rep->Height;
+    if (!data || bytes == 0 || channels == 0 || w <= 0 || h <= 0)
+    {
+        return false;
+    }
+    bool planar = format.pixelLayout == 2;
+    size_t stride = rep->Stride > 0 && !planar ? (size_t)rep->Stride : (size_t)w * channels * bytes;
+    double top = maxOfDepth(format.bitDepth);
+    rgb.assign((size_t)w * h * 3, 0);
+    for (int y = 0; y < h; ++y)
+    {
+        for (int x = 0; x < w; ++x)
+        {
+            float* o = &rgb[3 * ((size_t)y * w + x)];
+            for (int c = 0; c < channels; ++c)
+            {
+                const uint8_t* p = planar ? data + bytes * ((size_t)c * w * h + (size_t)y * w + x) : data + y * stride + (size_t)bytes * (x * channels + c);
+                double v;
+                switch (format.bitDepth)
+                {
+                case 1: v = *p; break;
+                case 2: case 3: { uint16_t s; memcpy(&s, p, 2); v = s; break; }
+                case 4: { uint32_t s; memcpy(&s, p, 4); v = s; break; }
+                case 5: { float s; memcpy(&s, p, 4); v = s; break; }
+                default: memcpy(&v, p, 8);
+                }
+                v /= top;
+                int component = format.channel[c];
+                if (component >= 1 && component <= 3) o[component - 1] = (float)v;
+                else if (component != 6) o[0] = o[1] = o[2] = (float)v;
+            }
+        }
+    }
+    return true;
 }

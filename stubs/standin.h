@@ -270,3 +270,15 @@ const TiffTag* findTag(const Ifd& ifd, uint16_t id);
 // Reads a raw file; false with a message when it is not one the stand-in reads.
 bool parseRawFile(const uint8_t* data, size_t size, RawImage& image, std::string& error);
 std::string xmpOf(const RawImage& image);
+
+// The image's black level: the sensor IFD's BlackLevel tag, else 0.
+int blackLevel(const RawImage& image);
+// Applies the gain and offset masks attached to the image to full-sensor values (masking.cpp).
+void applyMasks(const RawImage& image, std::vector<uint16_t>& sensor);
+// Writes w x h RGB floats (0..1) as a bitmap of the format, through the allocator's slot.
+int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatRep& format, uint32_t colorSpace,
+    Allocator* allocator, int slot, BitmapImageRep* rep);
+// Reads a bitmap of any format the writer makes into RGB floats (0..1); false when it cannot.
+bool readBitmap(const BitmapImageRep* rep, const uint8_t* data, std::vector<float>& rgb);
+// The RGB image of the active area after the decode, as convert renders it with these flags.
+int renderImage(RawImage& image, const ConvertingFlags* flags, std::vector<float>& rgb, int& w, int& h);
