@@ -83,13 +83,13 @@ API int CsC_GetBitsPerSample(int bitDepth, int32_t* bits)
     return *bits ? kOk : fail(kInvalidParameter, "unknown bit depth " + std::to_string(bitDepth));
 }
 
-API int CsC_CreateBitmapImageRep(int width, int height, BitmapFormatRep* format, BitmapImageRep* rep)
+API int CsC_CreateBitmapImageRep(int width, int height, BitmapFormatRep format, BitmapImageRep* rep)
 {
-    if (width <= 0 || height <= 0 || bytesPerSample(*format) == 0 || channelCount(*format) == 0)
+    if (width <= 0 || height <= 0 || bytesPerSample(format) == 0 || channelCount(format) == 0)
     {
         return fail(kInvalidParameter, "a bitmap needs a positive size, a bit depth and components");
     }
-    describeBitmap(rep, width, height, *format);
+    describeBitmap(rep, width, height, format);
     return kOk;
 }
 
