@@ -198,12 +198,7 @@ API int CsC_GainAndOffsetBayerOutput_Allocate(Handle* handle, int type, int widt
 
 API int CsC_GainAndOffsetBayerOutput_Deallocate(Handle* handle)
 {
-    if (handle)
-    {
-        delete (GainAndOffsetOutput*)handle->mHandle;
-        handle->mHandle = nullptr;
-    }
-    return kOk;
+    return releaseHandle<GainAndOffsetOutput>(handle);
 }
 
 static int setPlanes(Handle* handle, const BitmapImageRep* rep, const float* data, int channel, bool isGain)
@@ -399,12 +394,7 @@ API int CsC_MaskingCreateFromFile(const char* path, Handle* handle)
 
 API int CsC_MaskingDealloc(Handle* handle)
 {
-    if (handle)
-    {
-        delete (Mask*)handle->mHandle;
-        handle->mHandle = nullptr;
-    }
-    return kOk;
+    return releaseHandle<Mask>(handle);
 }
 
 static int attachMask(Handle* imageHandle, Handle* maskHandle, bool isGain)

@@ -296,12 +296,7 @@ API int CsC_CreateImageFromBuffer(const uint8_t* buffer, int byteSize, Handle* h
 
 API int CsC_ReleaseImage(Handle* handle)
 {
-    if (handle)
-    {
-        delete (RawImage*)handle->mHandle;
-        handle->mHandle = nullptr;
-    }
-    return kOk;
+    return releaseHandle<RawImage>(handle);
 }
 
 API int CsC_GetDimensions(Handle* handle, int32_t* width, int32_t* height)

@@ -282,3 +282,14 @@ int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatR
 bool readBitmap(const BitmapImageRep* rep, const uint8_t* data, std::vector<float>& rgb);
 // The RGB image of the active area after the decode, as convert renders it with these flags.
 int renderImage(RawImage& image, const ConvertingFlags* flags, std::vector<float>& rgb, int& w, int& h);
+
+// Deletes the object behind a handle; NULL handles and repeated releases are fine.
+template <typename T> int releaseHandle(Handle* handle)
+{
+    if (handle)
+    {
+        delete (T*)handle->mHandle;
+        handle->mHandle = nullptr;
+    }
+    return kOk;
+}
