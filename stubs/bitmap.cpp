@@ -120,6 +120,30 @@ float componentOf(int component, const float* p, int x, int y)
 }
 }
 
+double readSample(const uint8_t* p, int bitDepth)
+{
+    switch (bitDepth)
+    {
+    case 1: return *p;
+    case 2: case 3: { uint16_t v; memcpy(&v, p, 2); return v; }
+    case 4: { uint32_t v; memcpy(&v, p, 4); return v; }
+    case 5: { float v; memcpy(&v, p, 4); return v; }
+    default: { double v; memcpy(&v, p, 8); return v; }
+    }
+}
+
+void writeSample(uint8_t* p, int bitDepth, double v)
+{
+    switch (bitDepth)
+    {
+    case 1: *p = (uint8_t)std::lround(v); break;
+    case 2: case 3: { uint16_t s = (uint16_t)std::lround(v); memcpy(p, &s, 2); break; }
+    case 4: { uint32_t s = (uint32_t)std::llround(v); memcpy(p, &s, 4); break; }
+    case 5: { float s = (float)v; memcpy(p, &s, 4); break; }
+    default: memcpy(p, &v, 8);
+    }
+}
+
 int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatRep& requested, uint32_t colorSpace,
     Allocator* allocator, int slot, BitmapImageRep* rep)
 {
@@ -147,15 +171,7 @@ int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatR
             {
                 double v = componentOf(format.channel[c], &rgb[3 * i], x, y);
                 uint8_t* p = out + bytes * (planar ? (size_t)c * w * h + i : i * channels + c);
-                double q = std::round(std::min(std::max(v, 0.0), 1.0) * top);
-                switch (format.bitDepth)
-                {
-                case 1: *p = (uint8_t)q; break;
-                case 2: case 3: { uint16_t s = (uint16_t)q; memcpy(p, &s, 2); break; }
-                case 4: { uint32_t s = (uint32_t)q; memcpy(p, &s, 4); break; }
-                case 5: { float s = (float)std::max(v, 0.0); memcpy(p, &s, 4); break; }
-                default: { double s = std::max(v, 0.0); memcpy(p, &s, 8); }
-                }
+                writeSample(p, format.bitDepth, format.bitDepth >= 5 ? std::max(v, 0.0) : std::min(std::max(v, 0.0), 1.0) * top);
             }
         }
     }
@@ -182,16 +198,7 @@ bool readBitmap(const BitmapImageRep* rep, const uint8_t* data, std::vector<floa
             for (int c = 0; c < channels; ++c)
             {
                 const uint8_t* p = planar ? data + bytes * ((size_t)c * w * h + (size_t)y * w + x) : data + y * stride + (size_t)bytes * (x * channels + c);
-                double v;
-                switch (format.bitDepth)
-                {
-                case 1: v = *p; break;
-                case 2: case 3: { uint16_t s; memcpy(&s, p, 2); v = s; break; }
-                case 4: { uint32_t s; memcpy(&s, p, 4); v = s; break; }
-                case 5: { float s; memcpy(&s, p, 4); v = s; break; }
-                default: memcpy(&v, p, 8);
-                }
-                v /= top;
+                double v = readSample(p, format.bitDepth) / top;
                 int component = format.channel[c];
                 if (component >= 1 && component <= 3) o[component - 1] = (float)v;
                 else if (component != 6) o[0] = o[1] = o[2] = (float)v;

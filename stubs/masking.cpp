@@ -105,27 +105,6 @@ bool isBayer16(const BitmapImageRep* rep)
     return rep->Width >= 2 && rep->Height >= 2 && rep->BitsPerSample == 16 && rep->SamplesPerPixel == 1;
 }
 
-double sampleAt(const uint8_t* p, int bytes, int bitDepth)
-{
-    switch (bytes)
-    {
-    case 1: return *p;
-    case 2: { uint16_t v; memcpy(&v, p, 2); return v; }
-    case 4: if (bitDepth == 5) { float v; memcpy(&v, p, 4); return v; } else { uint32_t v; memcpy(&v, p, 4); return v; }
-    default: { double v; memcpy(&v, p, 8); return v; }
-    }
-}
-
-void putSample(uint8_t* p, int bytes, int bitDepth, double v)
-{
-    switch (bytes)
-    {
-    case 1: *p = (uint8_t)std::lround(v); break;
-    case 2: { uint16_t s = (uint16_t)std::lround(v); memcpy(p, &s, 2); break; }
-    case 4: if (bitDepth == 5) { float s = (float)v; memcpy(p, &s, 4); } else { uint32_t s = (uint32_t)std::llround(v); memcpy(p, &s, 4); } break;
-    default: memcpy(p, &v, 8);
-    }
-}
 }
 
 void applyMasks(const RawImage& image, std::vector<uint16_t>& sensor)
@@ -468,8 +447,8 @@ API int CsC_DownsampleBitmap(const BitmapImageRep* input, const uint8_t* data, i
                 int n = 0;
                 for (int by = y * k; by < std::min(h, (y + 1) * k); ++by)
                     for (int bx = x * k; bx < std::min(w, (x + 1) * k); ++bx, ++n)
-                        sum += sampleAt(data + by * stride + (size_t)(bx * channels + c) * bytes, bytes, input->Format.bitDepth);
-                putSample(out + (size_t)y * output->Stride + (size_t)(x * channels + c) * bytes, bytes, input->Format.bitDepth, sum / n);
+                        sum += readSample(data + by * stride + (size_t)(bx * channels + c) * bytes, input->Format.bitDepth);
+                writeSample(out + (size_t)y * output->Stride + (size_t)(x * channels + c) * bytes, input->Format.bitDepth, sum / n);
             }
     return kOk;
 }

@@ -465,3 +465,68 @@ API int CsC_GetRawHistogramData(Handle* handle, void** out, Allocator*)
     *out = image->rawHistogram.data();
     return kOk;
 }
+
+uint32_t TiffBuilder::blob(const void* data, size_t size)
+{
+    if (out.size() & 1) out.push_back(0);
+    uint32_t at = (uint32_t)out.size();
+    out.insert(out.end(), (const uint8_t*)data, (const uint8_t*)data + size);
+    return at;
+}
+
+uint32_t TiffBuilder::ifd(const Ifd& ifd)
+{
+    std::map<uint16_t, uint32_t> offsets;
+    for (const auto& [id, tag] : ifd)
+        if (tag.data.size() > 4) offsets[id] = blob(tag.data.data(), tag.data.size());
+    std::vector<uint8_t> entries(2 + 12 * ifd.size() + 4, 0);
+    uint16_t n = (uint16_t)ifd.size();
+    memcpy(&entries[0], &n, 2);
+    size_t at = 2;
+    for (const auto& [id, tag] : ifd)
+    {
+        memcpy(&entries[at], &id, 2);
+        memcpy(&entries[at + 2], &tag.type, 2);
+        memcpy(&entries[at + 4], &tag.count, 4);
+        if (offsets.count(id)) memcpy(&entries[at + 8], &offsets[id], 4);
+        else if (!tag.data.empty()) memcpy(&entries[at + 8], tag.data.data(), tag.data.size());
+        at += 12;
+    }
+    return blob(entries.data(), entries.size());
+}
+
+TiffTag tiffTag(uint16_t type, uint32_t count, const void* data)
+{
+    const uint8_t* p = (const uint8_t*)data;
+    return TiffTag{type, count, std::vector<uint8_t>(p, p + (size_t)typeSize(type) * count)};
+}
+
+TiffTag longTag(const std::vector<uint32_t>& values)
+{
+    return tiffTag(4, (uint32_t)values.size(), values.data());
+}
+
+TiffTag shortTag(const std::vector<uint16_t>& values)
+{
+    return tiffTag(3, (uint32_t)values.size(), values.data());
+}
+
+std::vector<uint8_t> writeRawFile(const RawImage& image, const Ifd& main, const Ifd& exif, const Ifd& gps, const Ifd& capture, const std::string& xmp)
+{
+    TiffBuilder file;
+    Ifd sensor = image.sensor, ifd0 = main;
+    sensor[273] = longTag({file.blob(image.sensorData.data(), image.sensorData.size() * 2)});
+    sensor[279] = longTag({(uint32_t)image.sensorData.size() * 2});
+    ifd0[330] = longTag({file.ifd(sensor)});
+    const std::pair<uint16_t, const Ifd*> pointers[] = {{kExifIfd, &exif}, {kGpsIfd, &gps}, {kCaptureIfd, &capture}};
+    for (const auto& [tag, ifd] : pointers)
+        if (!ifd->empty()) ifd0[tag] = longTag({file.ifd(*ifd)});
+    for (uint16_t tag : {256, 257, 258, 259, 262, 277})
+        if (const TiffTag* t = findTag(image.main, tag)) ifd0[tag] = *t;
+    ifd0.erase(700);
+    if (!xmp.empty()) ifd0[700] = tiffTag(1, (uint32_t)xmp.size(), xmp.data());
+    ifd0[273] = longTag({file.blob(image.preview.data(), image.preview.size())});
+    ifd0[279] = longTag({(uint32_t)image.preview.size()});
+    file.first(file.ifd(ifd0));
+    return file.out;
+}

@@ -278,6 +278,9 @@ void applyMasks(const RawImage& image, std::vector<uint16_t>& sensor);
 // Writes w x h RGB floats (0..1) as a bitmap of the format, through the allocator's slot.
 int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatRep& format, uint32_t colorSpace,
     Allocator* allocator, int slot, BitmapImageRep* rep);
+// One sample of a bit depth (1 U8 ... 6 Float64), as stored.
+double readSample(const uint8_t* p, int bitDepth);
+void writeSample(uint8_t* p, int bitDepth, double v);
 // Reads a bitmap of any format the writer makes into RGB floats (0..1); false when it cannot.
 bool readBitmap(const BitmapImageRep* rep, const uint8_t* data, std::vector<float>& rgb);
 // The RGB image of the active area after the decode, as convert renders it with these flags.
@@ -293,3 +296,41 @@ template <typename T> int releaseHandle(Handle* handle)
     }
     return kOk;
 }
+
+// The metadata database (metadata.cpp): lists of entries by colon-separated path.
+struct MetaNode
+{
+    std::string name;
+    bool isList = false;
+    TiffTag value = {};
+    bool writable = true, disabled = false, readOnly = false;
+    std::vector<MetaNode*> children;
+    ~MetaNode();
+};
+struct MetaDb
+{
+    MetaNode root;
+    std::map<std::string, std::string> namespaces;
+};
+// The entries of a tag list as an IFD, disabled ones left out.
+Ifd ifdOf(const MetaDb& db, const std::string& list);
+// The XMP packet made from the xmp list, disabled entries left out.
+std::string xmpOf(const MetaDb& db);
+// Reads the simple elements of an XMP packet as (prefix, name, value), with the namespaces.
+void parseXmp(const std::string& xmp, std::vector<std::vector<std::string>>& elements, std::map<std::string, std::string>& namespaces);
+// An XMP packet of those elements.
+std::string makeXmp(const std::vector<std::vector<std::string>>& elements, const std::map<std::string, std::string>& namespaces);
+
+// Builds a little-endian TIFF: blobs and IFDs appended in turn, IFD0's offset set last.
+struct TiffBuilder
+{
+    std::vector<uint8_t> out{'I', 'I', 42, 0, 0, 0, 0, 0};
+    uint32_t blob(const void* data, size_t size);
+    uint32_t ifd(const Ifd& ifd);
+    void first(uint32_t offset) { memcpy(&out[4], &offset, 4); }
+};
+TiffTag tiffTag(uint16_t type, uint32_t count, const void* data);
+TiffTag longTag(const std::vector<uint32_t>& values);
+TiffTag shortTag(const std::vector<uint16_t>& values);
+// The stand-in's raw file of an image, with the given tag lists and XMP packet.
+std::vector<uint8_t> writeRawFile(const RawImage& image, const Ifd& main, const Ifd& exif, const Ifd& gps, const Ifd& capture, const std::string& xmp);
