@@ -15,8 +15,10 @@ namespace GARTARO.ImageSdk.Tests
         [Fact]
         public void OpensFromPathBytesAndPointerWithItsGeometry()
         {
+            // The committed sample, which the example reads, is the helper's default sample.
+            string path = Path.Combine(AppContext.BaseDirectory, "data", "sample.iiq");
             byte[] raw = SampleRaw.Create();
-            string path = SampleRaw.WriteTemp(raw);
+            Assert.Equal(File.ReadAllBytes(path), raw);
             var pin = GCHandle.Alloc(raw, GCHandleType.Pinned);
             using (var fromPath = new RawImage(path))
             using (var fromBytes = new RawImage(raw))
@@ -29,7 +31,6 @@ namespace GARTARO.ImageSdk.Tests
                 }
             }
             pin.Free();
-            File.Delete(path);
         }
 
         [Fact]
