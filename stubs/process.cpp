@@ -259,7 +259,10 @@ int blackLevel(const RawImage& image)
 
 int renderImage(RawImage& image, const ConvertingFlags* flags, std::vector<float>& rgb, int& w, int& h)
 {
-    ConvertingFlags f = *flags;
+    ConvertingFlags f = {};
+    f.orientationMode = 0;
+    f.outputColorSpace = 1;
+    if (flags) f = *flags;
     f.outputFormat = formatFromCode(11);
     f.doRawBlackSubtract = 1;
     f.doBlackClamp = 0;
@@ -403,12 +406,9 @@ API int CsC_ComputeSharpnessOnRegion(Handle* handle, Allocator* allocator, Bitma
     memcpy(&roi, param + 4, sizeof roi);
     // The luma of the active area, tiles of 8 x 8 pixels over the region; the measure is the mean
     // absolute difference to the right and lower neighbours.
-    ConvertingFlags f = {};
-    f.orientationMode = 0;
-    f.outputColorSpace = 1;
     std::vector<float> rgb;
     int w, h;
-    int status = renderImage(*image, &f, rgb, w, h);
+    int status = renderImage(*image, nullptr, rgb, w, h);
     if (status != kOk) return status;
     int x0 = std::max(roi.x, 0), y0 = std::max(roi.y, 0);
     int x1 = std::min<int>(roi.x + (int)roi.width, w - 1), y1 = std::min<int>(roi.y + (int)roi.height, h - 1);

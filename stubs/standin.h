@@ -283,7 +283,8 @@ double readSample(const uint8_t* p, int bitDepth);
 void writeSample(uint8_t* p, int bitDepth, double v);
 // Reads a bitmap of any format the writer makes into RGB floats (0..1); false when it cannot.
 bool readBitmap(const BitmapImageRep* rep, const uint8_t* data, std::vector<float>& rgb);
-// The RGB image of the active area after the decode, as convert renders it with these flags.
+// The RGB image of the active area after the decode, as convert renders it with these flags
+// (NULL: no orientation, sRGB, nothing else enabled).
 int renderImage(RawImage& image, const ConvertingFlags* flags, std::vector<float>& rgb, int& w, int& h);
 
 // Deletes the object behind a handle; NULL handles and repeated releases are fine.

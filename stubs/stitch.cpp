@@ -33,12 +33,9 @@ float lumaAt(const std::vector<float>& rgb, int w, int x, int y)
 // the image as the stand-in converts it with those flags.
 int stripLuma(RawImage& image, const ConvertingFlags* flags, bool rightEdge, double& luma)
 {
-    ConvertingFlags defaults = {};
-    defaults.orientationMode = 0;
-    defaults.outputColorSpace = 1;
     std::vector<float> rgb;
     int w, h;
-    int status = renderImage(image, flags ? flags : &defaults, rgb, w, h);
+    int status = renderImage(image, flags, rgb, w, h);
     if (status != kOk) return status;
     int strip = std::max(1, w / 4), x0 = rightEdge ? w - strip : 0;
     double sum = 0;
