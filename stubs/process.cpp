@@ -172,26 +172,29 @@ int convert(RawImage& image, std::vector<uint16_t> sensor, const ConvertingFlags
         linear[i] *= gains[i % 3] * scale;
     countStages(image, 4, 15, linear.data(), w * h);
 
-    // Geometry: each output pixel samples the active area bilinearly.
+    // Geometry: each output pixel samples the active area bilinearly, rows shared among the
+    // thread pool's threads.
     Geometry g = geometryOf(image, f);
     std::vector<float> out((size_t)g.outW * g.outH * 3);
-    for (int oy = 0; oy < g.outH; ++oy)
-    {
-        for (int ox = 0; ox < g.outW; ++ox)
+    parallelFor(g.outH, [&](int first, int last) {
+        for (int oy = first; oy < last; ++oy)
         {
-            double sx, sy;
-            toSource(g, ox, oy, sx, sy);
-            sx = std::clamp(sx, 0.0, w - 1.0);
-            sy = std::clamp(sy, 0.0, h - 1.0);
-            int x0 = (int)sx, y0 = (int)sy, x1 = std::min(x0 + 1, w - 1), y1 = std::min(y0 + 1, h - 1);
-            float fx = (float)(sx - x0), fy = (float)(sy - y0);
-            for (int c = 0; c < 3; ++c)
+            for (int ox = 0; ox < g.outW; ++ox)
             {
-                auto at = [&](int x, int y) { return linear[3 * ((size_t)y * w + x) + c]; };
-                out[3 * ((size_t)oy * g.outW + ox) + c] = (at(x0, y0) * (1 - fx) + at(x1, y0) * fx) * (1 - fy) + (at(x0, y1) * (1 - fx) + at(x1, y1) * fx) * fy;
+                double sx, sy;
+                toSource(g, ox, oy, sx, sy);
+                sx = std::clamp(sx, 0.0, w - 1.0);
+                sy = std::clamp(sy, 0.0, h - 1.0);
+                int x0 = (int)sx, y0 = (int)sy, x1 = std::min(x0 + 1, w - 1), y1 = std::min(y0 + 1, h - 1);
+                float fx = (float)(sx - x0), fy = (float)(sy - y0);
+                for (int c = 0; c < 3; ++c)
+                {
+                    auto at = [&](int x, int y) { return linear[3 * ((size_t)y * w + x) + c]; };
+                    out[3 * ((size_t)oy * g.outW + ox) + c] = (at(x0, y0) * (1 - fx) + at(x1, y0) * fx) * (1 - fy) + (at(x0, y1) * (1 - fx) + at(x1, y1) * fx) * fy;
+                }
             }
         }
-    }
+    });
 
     // Colour space and gamma.
     bool adobe = f->outputColorSpace == 2;

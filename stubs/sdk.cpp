@@ -2,6 +2,7 @@
 #include "standin.h"
 #include <cstdio>
 #include <cstdlib>
+#include <algorithm>
 #include <map>
 #include <mutex>
 #include <thread>
@@ -122,6 +123,17 @@ std::u16string toUtf16(const std::string& text)
         }
     }
     return out;
+}
+
+void parallelFor(int n, const std::function<void(int, int)>& body)
+{
+    int threads = std::max(1, std::min<int>((int)gThreads, n));
+    std::vector<std::thread> pool;
+    for (int t = 1; t < threads; ++t)
+        pool.emplace_back(body, (int)((long long)n * t / threads), (int)((long long)n * (t + 1) / threads));
+    body(0, (int)((long long)n / threads));
+    for (std::thread& thread : pool)
+        thread.join();
 }
 
 void* trackedAlloc(size_t n)

@@ -220,6 +220,11 @@ void writeText(Allocator* allocator, const std::string& text);
 std::string fromUtf16(const char16_t* text);
 std::u16string toUtf16(const std::string& text);
 
+// Runs body(first, last) over [0, n) split into ranges, one per thread of the thread pool
+// setting (SetThreadPoolThreadCount).
+#include <functional>
+void parallelFor(int n, const std::function<void(int, int)>& body);
+
 // The stand-in's own buffers, counted for memory tracking.
 void* trackedAlloc(size_t n);
 void trackedFree(void* p);

@@ -77,12 +77,15 @@ namespace GARTARO.ImageSdk.Tests
         }
 
         [Fact]
-        public void NativeMemoryConversionEqualsTheManagedOne()
+        public void NativeMemoryAndSingleThreadedConversionsEqualTheManagedOne()
         {
             using (var image = Open())
             {
-                var config = new ConvertConfig();
+                var config = new ConvertConfig().SetOutputScale(0.7);
                 var managed = (BitmapImage)image.Convert(config);
+                Sdk.SetThreadPoolThreadCount(1);
+                Assert.Equal(managed.Data, ((BitmapImage)image.Convert(config)).Data);
+                Sdk.SetThreadPoolThreadCount(0);
                 using (var native = (HugeBitmapImage)image.Convert(config, useNativeMemory: true))
                 {
                     Assert.Equal(managed.Data, native.Data.ToArray());
