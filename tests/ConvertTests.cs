@@ -30,6 +30,7 @@ namespace GARTARO.ImageSdk.Tests
                 Assert.All(Words(dark.Decode(DecodeConfig.Defaults()).Data), v => Assert.Equal(0, v));
                 Assert.All(Words(new DecodeConfig().BlackLeveling(BlackClamp.On, DigitalOffset.Keep).ApplyTo(dark).Data), v => Assert.Equal(Black, v));
                 Assert.All(Words(new DecodeConfig().BlackLeveling(BlackClamp.Off, DigitalOffset.Keep).ApplyTo(dark).Data), v => Assert.Equal(10, v));
+                Assert.ThrowsAny<Exception>(() => new DecodeConfig().BlackLeveling(BlackClamp.Off, DigitalOffset.Subtract));
             }
         }
 
@@ -91,6 +92,9 @@ namespace GARTARO.ImageSdk.Tests
                     Assert.Equal(managed.Data, native.Data.ToArray());
                     Assert.Equal(managed.Data, native.PromoteToBitmapImage().Data);
                 }
+                BitmapImage mask = null;
+                double focal = 0;
+                Assert.Throws<ArgumentException>(() => image.Convert(config, ref mask, ref focal, useNativeMemory: true));
             }
         }
 

@@ -140,6 +140,9 @@ namespace GARTARO.ImageSdk.Tests
             string file = Temp(".iiq");
             using (var image = new RawImage(SampleRaw.Create()))
             {
+                bool missing = false;
+                image.GetConvertConfig(ref missing);
+                Assert.True(missing);
                 image.WriteAsIiq(file, config);
                 using (var reopened = new RawImage(file))
                 {
@@ -175,6 +178,9 @@ namespace GARTARO.ImageSdk.Tests
                 MetaObject made = db.CreateObject("capture:1042");
                 Assert.True(made.SetString("Lens 80mm"));
                 Assert.True(made.IsModifiable());
+                Assert.True(made.SetWritable(false));
+                Assert.False(made.SetString("other"));
+                Assert.True(made.SetWritable(true));
                 Assert.True(db.CreateObject("exif:37378").SetDoubles(new[] { 1.5, 2.5 }));
                 Assert.Equal(new[] { 1.5, 2.5 }, db.GetObject("exif:37378").GetDoubles(ref error));
                 Assert.True(db.GetObject("tiff:256").IsReadOnly());
