@@ -156,10 +156,6 @@ int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatR
     rep->ColorSpace = colorSpace;
     describeBitmap(rep, w, h, format);
     uint8_t* out = (uint8_t*)allocOutput(allocator, (size_t)rep->ByteSize, slot);
-    if (!out)
-    {
-        return fail(kFailed, "out of processing memory");
-    }
     double top = maxOfDepth(format.bitDepth);
     bool planar = format.pixelLayout == 2;
     for (int y = 0; y < h; ++y)

@@ -172,9 +172,14 @@ int convert(RawImage& image, std::vector<uint16_t> sensor, const ConvertingFlags
         linear[i] *= gains[i % 3] * scale;
     countStages(image, 4, 15, linear.data(), w * h);
 
+    Geometry g = geometryOf(image, f);
+    if (checkMemory((size_t)g.outW * g.outH * (4 + (maskRep ? 1 : 0)) * std::max(1, bytesPerSample(f->outputFormat))) != kOk)
+    {
+        return kFailed;
+    }
+
     // Geometry: each output pixel samples the active area bilinearly, rows shared among the
     // thread pool's threads.
-    Geometry g = geometryOf(image, f);
     std::vector<float> out((size_t)g.outW * g.outH * 3);
     parallelFor(g.outH, [&](int first, int last) {
         for (int oy = first; oy < last; ++oy)
@@ -293,9 +298,8 @@ API int CsC_DecodeToBuffer(Handle* handle, const uint8_t* decodeFlags, const Con
     if (!image) return kInvalidParameter;
     std::vector<uint16_t> s = decodeSensor(*image, decodeFlags[0] == 1, decodeFlags[1] == 1);
     describeBitmap(rep, image->sensorWidth, image->sensorHeight, formatFromCode(10));
-    void* out = allocOutput(allocator, s.size() * 2);
-    if (!out) return fail(kFailed, "out of processing memory");
-    memcpy(out, s.data(), s.size() * 2);
+    if (checkMemory(s.size() * 2) != kOk) return kFailed;
+    memcpy(allocOutput(allocator, s.size() * 2), s.data(), s.size() * 2);
     return kOk;
 }
 

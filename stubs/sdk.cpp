@@ -136,13 +136,23 @@ void parallelFor(int n, const std::function<void(int, int)>& body)
         thread.join();
 }
 
+int checkMemory(size_t n)
+{
+    std::string message;
+    {
+        std::lock_guard<std::mutex> lock(gMemoryMutex);
+        if (!gMemoryLimit || gInUse + n <= gMemoryLimit)
+        {
+            return kOk;
+        }
+        message = "processing needs " + std::to_string(n) + " bytes more than the memory limit of " + std::to_string(gMemoryLimit) + " bytes allows";
+    }
+    return fail(kFailed, message);
+}
+
 void* trackedAlloc(size_t n)
 {
     std::lock_guard<std::mutex> lock(gMemoryMutex);
-    if (gMemoryLimit && gInUse + n > gMemoryLimit)
-    {
-        return nullptr;
-    }
     void* p = malloc(n ? n : 1);
     gBuffers[p] = n;
     ++gAllocations;

@@ -225,6 +225,10 @@ std::u16string toUtf16(const std::string& text);
 #include <functional>
 void parallelFor(int n, const std::function<void(int, int)>& body);
 
+// Ok, or a recorded failure when n more bytes of processing would pass the memory limit
+// (SetProcessingMemoryUsage) over the stand-in's buffers in use.
+int checkMemory(size_t n);
+
 // The stand-in's own buffers, counted for memory tracking.
 void* trackedAlloc(size_t n);
 void trackedFree(void* p);

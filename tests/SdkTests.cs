@@ -65,6 +65,25 @@ namespace GARTARO.ImageSdk.Tests
         }
 
         [Fact]
+        public void MemoryLimitStopsAConversionThatWouldPassIt()
+        {
+            using (var image = new RawImage(SampleRaw.Create()))
+            {
+                Sdk.SetProcessingMemoryUsage(1000);
+                try
+                {
+                    var ex = Assert.Throws<SdkException>(() => image.Convert(new ConvertConfig()));
+                    Assert.Contains("memory limit", ex.Message);
+                }
+                finally
+                {
+                    Sdk.SetProcessingMemoryUsage(0);
+                }
+                Assert.Equal(36, image.Convert(new ConvertConfig()).Width);
+            }
+        }
+
+        [Fact]
         public void CudaIsReportedMissingAndCannotBeSelected()
         {
             Assert.False(Sdk.IsCudaSupported(out string reason));
