@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using GARTARO.ImageSdk;
 using Xunit;
 
@@ -43,21 +44,36 @@ namespace GARTARO.ImageSdk.Tests
         }
 
         [Fact]
-        public void MemoryLogReportsTrackedFiguresToThePrinterAndFile()
+        public void MemoryLogReportsTheStandInsBuffersToThePrinterAndFile()
         {
+            // Buffers that earlier tests left to finalizers are released first.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             var messages = new List<string>();
+            Func<int, long> figure = k => long.Parse(System.Text.RegularExpressions.Regex.Matches(messages.Last(), @"\d+")[k].Value);
             Sdk.EnableMemoryTracking(true);
             Sdk.SetLoggingHandler((level, message) => { if (level == Sdk.LogMessageLevel.INFO) messages.Add(message); });
             try
             {
-                Sdk.PrintMemoryLog();
+                using (var image = new RawImage(SampleRaw.Create()))
+                {
+                    Sdk.PrintMemoryLog();
+                    long allocations = figure(0), releases = figure(1), inUse = figure(2);
+                    using (var bitmap = image.Convert(new ConvertConfig(), useNativeMemory: true))
+                    {
+                        Sdk.PrintMemoryLog();
+                        Assert.Equal((allocations + 1, inUse + 36 * 24 * 3), (figure(0), figure(2)));
+                        Assert.True(figure(3) >= figure(2));
+                    }
+                    Sdk.PrintMemoryLog();
+                    Assert.Equal((releases + 1, inUse), (figure(1), figure(2)));
+                }
             }
             finally
             {
                 Sdk.ClearLoggingHandler();
                 Sdk.EnableMemoryTracking(false);
             }
-            Assert.Contains(messages, m => m.Contains("allocations") && m.Contains("peak"));
             string file = Path.GetTempFileName();
             Sdk.PrintMemoryLogToFile(file);
             Assert.Contains("disabled", File.ReadAllText(file));
