@@ -298,16 +298,6 @@ int deserialize(const std::string& text, ConvertingFlags* flags)
         default: arrays[&f] = values;
         }
     }
-    // The C# copy back gives every slot a new owner, so each slot gets a block of its own:
-    // arrays the text does not name are copied.
-    for (const Field& f : kFields)
-    {
-        SafeArray* a = (f.kind == kDoubles || f.kind == kShorts) && !arrays.count(&f) ? at<SafeArray*>(flags, f.offset) : nullptr;
-        if (a)
-        {
-            at<SafeArray*>(&parsed, f.offset) = newSafeArray(a->cbElements, a->cElements, a->pvData);
-        }
-    }
     for (auto& entry : arrays)
     {
         const Field& f = *entry.first;
@@ -318,12 +308,27 @@ int deserialize(const std::string& text, ConvertingFlags* flags)
             if (f.kind == kDoubles) ((double*)a->pvData)[i] = entry.second[i];
             else ((int16_t*)a->pvData)[i] = (int16_t)entry.second[i];
         }
-        // The new block replaces the old in the slot; the C# object that holds the old block
-        // frees it, and the object the copy back makes owns the new one.
+        // The slot holds this call's copy (see renewArrays), which the new block replaces.
+        free(at<SafeArray*>(&parsed, f.offset));
         at<SafeArray*>(&parsed, f.offset) = a;
     }
     *flags = parsed;
     return kOk;
+}
+
+// The C# copy back of an [In, Out] call gives every array slot a new owner while the old owner
+// keeps its block, so calls that fill the flags first put a copy of each array in its slot,
+// whether they then succeed or fail.
+void renewArrays(ConvertingFlags* flags)
+{
+    for (const Field& f : kFields)
+    {
+        SafeArray*& a = at<SafeArray*>(flags, f.offset);
+        if ((f.kind == kDoubles || f.kind == kShorts) && a)
+        {
+            a = newSafeArray(a->cbElements, a->cElements, a->pvData);
+        }
+    }
 }
 
 bool readFile(const std::string& path, std::string& text)
@@ -411,6 +416,7 @@ API int CsC_SerializeConvertConfig(char* buffer, int64_t length, ConvertingFlags
 
 API int CsC_DeserializeConvertConfig(const char* text, ConvertingFlags* flags)
 {
+    renewArrays(flags);
     return deserialize(text ? text : "", flags);
 }
 
@@ -429,6 +435,7 @@ API int CsC_SaveConvertConfigToFile(const char16_t* path, ConvertingFlags* flags
 API int CsC_LoadConvertConfigFromFile(const char16_t* path, ConvertingFlags* flags)
 {
     std::string file = fromUtf16(path), text;
+    renewArrays(flags);
     if (!readFile(file, text))
     {
         return fail(kFailed, "cannot read the ConvertConfig file " + file);

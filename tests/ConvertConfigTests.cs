@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using GARTARO.ImageSdk;
@@ -82,6 +83,10 @@ namespace GARTARO.ImageSdk.Tests
             var ex = Assert.Throws<SdkException>(() => ConvertConfig.Deserialize("ConvertConfig 1\nexposure=bright\n"));
             Assert.Contains("bright", ex.Message);
             Assert.Throws<SdkException>(() => ConvertConfig.Deserialize("{}"));
+            // The arrays of the configs that failed to fill have one owner each: collecting them
+            // frees each block once (a double free aborts the test run).
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
     }
 }

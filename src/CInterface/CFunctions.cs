@@ -1613,7 +1613,8 @@ namespace GARTARO.ImageSdk.CInterface
         /// elements following it in the same block. The block is malloc'd (NativeMemory.Alloc) and
         /// owned by this object, which frees it when collected. The copy back of an [In, Out] call
         /// makes a new object for every slot, so native code that fills a structure leaves a new
-        /// malloc'd block in each slot (copying arrays it keeps) and frees none.
+        /// malloc'd block in each slot (copying arrays it keeps), whether it succeeds or fails,
+        /// and frees none of the caller's.
         /// </summary>
         [StructLayout(LayoutKind.Sequential)]
         public unsafe class SafeArrayField
