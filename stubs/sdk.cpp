@@ -18,7 +18,7 @@ thread_local std::string gLastMessage;
 
 typedef void (*Printer)(int, const char16_t*);
 Printer gPrinter = nullptr;
-std::mutex gPrinterMutex;
+std::recursive_mutex gPrinterMutex;  // recursive: a handler may call back into the stand-in
 
 std::mutex gMemoryMutex;
 bool gTracking = false;
@@ -53,7 +53,7 @@ int fail(int code, const std::string& message)
 
 void logMessage(int level, const std::string& message)
 {
-    std::lock_guard<std::mutex> lock(gPrinterMutex);
+    std::lock_guard<std::recursive_mutex> lock(gPrinterMutex);
     if (gPrinter)
     {
         gPrinter(level, toUtf16(message).c_str());
@@ -192,7 +192,7 @@ API int CsC_GetLatestErrorCode(int32_t* code)
 
 API void CsC_SetMessagePrinter(Printer printer)
 {
-    std::lock_guard<std::mutex> lock(gPrinterMutex);
+    std::lock_guard<std::recursive_mutex> lock(gPrinterMutex);
     gPrinter = printer;
 }
 
