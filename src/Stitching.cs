@@ -429,7 +429,7 @@ namespace GARTARO.ImageSdk
 		{
 			// Starts empty and is replaced in its slot by the native call. If the call fails, the
 			// exception leaves before anything is returned.
-			CFunctions.SafeArrayField byteArray = new byte[0];
+			CFunctions.SafeArrayField byteArray = new CFunctions.SafeArrayField();
 
 			try
 			{
