@@ -27,15 +27,6 @@ struct Iterator
     }
 };
 
-// Tags the writers make from the pixels themselves: read-only in the database.
-bool isStructural(uint16_t tag)
-{
-    static const uint16_t kTags[] = {254, 256, 257, 258, 259, 262, 273, 277, 278, 279, 284, 317, 322, 323, 324, 325, 330, 338, 339, 700, 34665, 34853};
-    for (uint16_t t : kTags)
-        if (t == tag) return true;
-    return false;
-}
-
 MetaNode* child(MetaNode* list, const std::string& name)
 {
     for (MetaNode* n : list->children)
@@ -204,6 +195,14 @@ int beginIterator(Handle* parent, Handle* child, bool overLists)
     child->mHandle = new Iterator{list, overLists};
     return kOk;
 }
+}
+
+bool isStructural(uint16_t tag)
+{
+    static const uint16_t kTags[] = {254, 256, 257, 258, 259, 262, 273, 277, 278, 279, 284, 317, 322, 323, 324, 325, 330, 338, 339, 700, 34665, 34853};
+    for (uint16_t t : kTags)
+        if (t == tag) return true;
+    return false;
 }
 
 MetaNode::~MetaNode()

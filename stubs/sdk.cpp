@@ -28,8 +28,6 @@ uint64_t gMemoryLimit = 0;
 
 unsigned gThreads = std::thread::hardware_concurrency();
 int gArchitecture = 0;
-bool gInitialized = false;
-std::string gProfilesLocation;
 
 std::string memoryReport()
 {
@@ -275,19 +273,17 @@ API int CsC_SetSensorProfilesLocation(const char16_t* path)
     {
         return fail(kInvalidParameter, "sensor profiles location is not a folder: " + location);
     }
-    gProfilesLocation = location;
     return kOk;
 }
 
 API int CsC_InitializeSdk()
 {
-    gInitialized = true;
+    // The stand-in holds no start-up state: initializing (again) always succeeds.
     return kOk;
 }
 
 API int CsC_DisposeSdk()
 {
-    gInitialized = false;
     return kOk;
 }
 

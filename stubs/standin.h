@@ -322,6 +322,9 @@ struct MetaDb
     MetaNode root;
     std::map<std::string, std::string> namespaces;
 };
+// Tags the writers make from the pixels and the file's layout: read-only in the database and
+// never copied from the metadata.
+bool isStructural(uint16_t tag);
 // The entries of a tag list as an IFD, disabled ones left out.
 Ifd ifdOf(const MetaDb& db, const std::string& list);
 // The XMP packet made from the xmp list, disabled entries left out.

@@ -35,7 +35,6 @@ struct Pixels
     int w = 0, h = 0, channels = 0, bits = 0;
     bool isFloat = false;
     std::vector<uint8_t> data;
-    size_t size() const { return data.size(); }
 };
 
 struct Metadata
@@ -110,8 +109,8 @@ Metadata metadataOf(RawImage* image, Handle* dbHandle, const CommonConfig& confi
         m.gps = image->gps;
         m.xmp = xmpOf(*image);
     }
-    for (uint16_t tag : {254, 256, 257, 258, 259, 262, 273, 277, 278, 279, 284, 317, 322, 323, 324, 325, 330, 338, 339, 700})
-        m.tiff.erase(tag);
+    for (auto it = m.tiff.begin(); it != m.tiff.end();)
+        it = isStructural(it->first) ? m.tiff.erase(it) : std::next(it);
     if (!config.includeExif) m.exif.clear();
     if (!config.includeGps) m.gps.clear();
     if (!config.includeXmp) m.xmp.clear();
