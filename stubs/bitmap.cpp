@@ -93,9 +93,7 @@ API int CsC_CreateBitmapImageRep(int width, int height, BitmapFormatRep format, 
     return kOk;
 }
 
-namespace {
-// The fixed format of a type code, or the format as given when it is customized.
-BitmapFormatRep resolved(const BitmapFormatRep& format)
+BitmapFormatRep resolvedFormat(const BitmapFormatRep& format)
 {
     return format.typeCode == 9999 || format.typeCode == 0 ? format : formatFromCode(format.typeCode);
 }
@@ -105,6 +103,8 @@ double maxOfDepth(int bitDepth)
     static const double kMax[] = {0, 255, 4095, 65535, 4294967295.0, 1, 1};
     return kMax[bitDepth];
 }
+
+namespace {
 
 float componentOf(int component, const float* p, int x, int y)
 {
@@ -147,7 +147,7 @@ void writeSample(uint8_t* p, int bitDepth, double v)
 int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatRep& requested, uint32_t colorSpace,
     Allocator* allocator, int slot, BitmapImageRep* rep)
 {
-    BitmapFormatRep format = resolved(requested);
+    BitmapFormatRep format = resolvedFormat(requested);
     int bytes = bytesPerSample(format), channels = channelCount(format);
     if (bytes == 0 || channels == 0)
     {
@@ -176,7 +176,7 @@ int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatR
 
 bool readBitmap(const BitmapImageRep* rep, const uint8_t* data, std::vector<float>& rgb)
 {
-    BitmapFormatRep format = resolved(rep->Format);
+    BitmapFormatRep format = resolvedFormat(rep->Format);
     int bytes = bytesPerSample(format), channels = channelCount(format), w = rep->Width, h = rep->Height;
     if (!data || bytes == 0 || channels == 0 || w <= 0 || h <= 0)
     {

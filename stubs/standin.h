@@ -235,6 +235,10 @@ void trackedFree(void* p);
 
 // The format of a BitmapFormat type code (1 Rgb24 ... 11 Float32); typeCode 0 when unknown.
 BitmapFormatRep formatFromCode(int code);
+// The fixed format of a type code, or the format as given when it is customized.
+BitmapFormatRep resolvedFormat(const BitmapFormatRep& format);
+// The value of full scale of a bit depth (1 for the float depths).
+double maxOfDepth(int bitDepth);
 // Storage bytes of one sample and the number of channels of a format.
 int bytesPerSample(const BitmapFormatRep& format);
 int channelCount(const BitmapFormatRep& format);

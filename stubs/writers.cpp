@@ -45,8 +45,7 @@ struct Metadata
 
 int pixelsOf(const BitmapImageRep* rep, const uint8_t* data, uint32_t outputBitDepth, int rotate, Pixels& px)
 {
-    const BitmapFormatRep& f = rep->Format;
-    BitmapFormatRep format = f.typeCode == 9999 || f.typeCode == 0 ? f : formatFromCode(f.typeCode);
+    BitmapFormatRep format = resolvedFormat(rep->Format);
     int bytes = bytesPerSample(format), channels = channelCount(format), w = rep->Width, h = rep->Height;
     if (!data || bytes == 0 || channels == 0 || w <= 0 || h <= 0)
     {
@@ -67,7 +66,6 @@ int pixelsOf(const BitmapImageRep* rep, const uint8_t* data, uint32_t outputBitD
     px.h = turned ? w : h;
     px.data.assign((size_t)px.w * px.h * px.channels * px.bits / 8, 0);
     size_t stride = rep->Stride > 0 ? (size_t)rep->Stride : (size_t)w * channels * bytes;
-    static const double kMax[] = {1, 255, 4095, 65535, 4294967295.0, 1, 1};
     for (int y = 0; y < px.h; ++y)
     {
         for (int x = 0; x < px.w; ++x)
@@ -79,7 +77,7 @@ int pixelsOf(const BitmapImageRep* rep, const uint8_t* data, uint32_t outputBitD
             for (int c = 0; c < px.channels; ++c)
             {
                 const uint8_t* p = data + sy * stride + (size_t)(sx * channels + from[c]) * bytes;
-                double v = readSample(p, format.bitDepth) / kMax[format.bitDepth];
+                double v = readSample(p, format.bitDepth) / maxOfDepth(format.bitDepth);
                 uint8_t* o = &px.data[((size_t)y * px.w + x) * px.channels * px.bits / 8 + (size_t)c * px.bits / 8];
                 if (px.isFloat) { float s = (float)v; memcpy(o, &s, 4); }
                 else if (px.bits == 8) *o = (uint8_t)std::lround(std::clamp(v, 0.0, 1.0) * 255);
