@@ -157,7 +157,6 @@ int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatR
     describeBitmap(rep, w, h, format);
     uint8_t* out = (uint8_t*)allocOutput(allocator, (size_t)rep->ByteSize, slot);
     double top = maxOfDepth(format.bitDepth);
-    bool planar = format.pixelLayout == 2;
     for (int y = 0; y < h; ++y)
     {
         for (int x = 0; x < w; ++x)
@@ -166,12 +165,23 @@ int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatR
             for (int c = 0; c < channels; ++c)
             {
                 double v = componentOf(format.channel[c], &rgb[3 * i], x, y);
-                uint8_t* p = out + bytes * (planar ? (size_t)c * w * h + i : i * channels + c);
+                uint8_t* p = out + sampleOffset(rep, format, x, y, c);
                 writeSample(p, format.bitDepth, format.bitDepth >= 5 ? std::max(v, 0.0) : std::min(std::max(v, 0.0), 1.0) * top);
             }
         }
     }
     return kOk;
+}
+
+size_t sampleOffset(const BitmapImageRep* rep, const BitmapFormatRep& format, int x, int y, int c)
+{
+    size_t bytes = bytesPerSample(format), channels = channelCount(format), w = rep->Width;
+    if (format.pixelLayout == 2)
+    {
+        return bytes * ((size_t)c * w * rep->Height + (size_t)y * w + x);
+    }
+    size_t stride = rep->Stride > 0 ? (size_t)rep->Stride : w * channels * bytes;
+    return y * stride + bytes * (x * channels + c);
 }
 
 bool readBitmap(const BitmapImageRep* rep, const uint8_t* data, std::vector<float>& rgb)
@@ -182,8 +192,6 @@ bool readBitmap(const BitmapImageRep* rep, const uint8_t* data, std::vector<floa
     {
         return false;
     }
-    bool planar = format.pixelLayout == 2;
-    size_t stride = rep->Stride > 0 && !planar ? (size_t)rep->Stride : (size_t)w * channels * bytes;
     double top = maxOfDepth(format.bitDepth);
     rgb.assign((size_t)w * h * 3, 0);
     for (int y = 0; y < h; ++y)
@@ -193,8 +201,7 @@ bool readBitmap(const BitmapImageRep* rep, const uint8_t* data, std::vector<floa
             float* o = &rgb[3 * ((size_t)y * w + x)];
             for (int c = 0; c < channels; ++c)
             {
-                const uint8_t* p = planar ? data + bytes * ((size_t)c * w * h + (size_t)y * w + x) : data + y * stride + (size_t)bytes * (x * channels + c);
-                double v = readSample(p, format.bitDepth) / top;
+                double v = readSample(data + sampleOffset(rep, format, x, y, c), format.bitDepth) / top;
                 int component = format.channel[c];
                 if (component >= 1 && component <= 3) o[component - 1] = (float)v;
                 else if (component != 6) o[0] = o[1] = o[2] = (float)v;

@@ -69,10 +69,10 @@ bool readMask(const std::string& path, Mask& mask, std::string& error)
     return true;
 }
 
-// Fills the bayer buffer's sites with value * gain + offset; each mask has one value a sensor
-// site (full size) or a coarse grid that is interpolated bilinearly.
+// Fills the bayer buffer's sites with black + (value - black) * gain + offset; each mask has one
+// value a sensor site (full size) or a coarse grid that is interpolated bilinearly.
 void gainAndOffset(const BitmapImageRep* rep, uint16_t* data, const std::vector<float>* gain, int gw, int gh,
-    const std::vector<float>* offset, int ow, int oh)
+    const std::vector<float>* offset, int ow, int oh, int black = 0)
 {
     int sw = rep->Width, sh = rep->Height;
     for (int y = 0; y < sh; ++y)
@@ -81,7 +81,7 @@ void gainAndOffset(const BitmapImageRep* rep, uint16_t* data, const std::vector<
         {
             int c = (y & 1) + (x & 1);
             double v = data[(size_t)y * sw + x];
-            if (gain && !gain[0].empty()) v *= sampleMask(gain, gw, gh, sw, sh, x, y, c);
+            if (gain && !gain[0].empty()) v = black + (v - black) * sampleMask(gain, gw, gh, sw, sh, x, y, c);
             if (offset && !offset[0].empty()) v += sampleMask(offset, ow, oh, sw, sh, x, y, c);
             data[(size_t)y * sw + x] = (uint16_t)std::clamp(std::lround(v), 0L, 65535L);
         }
@@ -107,13 +107,37 @@ bool isBayer16(const BitmapImageRep* rep)
 
 }
 
-void applyMasks(const RawImage& image, std::vector<uint16_t>& sensor)
+int applyMasks(const RawImage& image, const ConvertingFlags* flags, int black, std::vector<uint16_t>& sensor)
 {
+    Mask masks[2];
+    masks[0].width = image.gainMaskWidth;
+    masks[0].height = image.gainMaskHeight;
+    masks[1].width = image.offsetMaskWidth;
+    masks[1].height = image.offsetMaskHeight;
+    for (int c = 0; c < 3; ++c)
+    {
+        masks[0].planes[c] = image.gainMask[c];
+        masks[1].planes[c] = image.offsetMask[c];
+    }
+    const SafeArray* names[2] = {flags ? flags->gainMaskFileName : nullptr, flags ? flags->offsetMaskFileName : nullptr};
+    for (int k = 0; k < 2; ++k)
+    {
+        // The file name as ConvertConfig stores it: UTF-16 code units, no terminator.
+        std::u16string name;
+        for (uint32_t i = 0; names[k] && i < names[k]->cElements; ++i)
+            name += ((const char16_t*)names[k]->pvData)[i];
+        std::string error;
+        if (!name.empty() && !readMask(fromUtf16(name.c_str()), masks[k] = Mask(), error))
+        {
+            return fail(kInvalidParameter, error);
+        }
+    }
     BitmapImageRep rep = {};
     rep.Width = image.sensorWidth;
     rep.Height = image.sensorHeight;
-    gainAndOffset(&rep, sensor.data(), image.gainMask, image.gainMaskWidth, image.gainMaskHeight,
-        image.offsetMask, image.offsetMaskWidth, image.offsetMaskHeight);
+    gainAndOffset(&rep, sensor.data(), masks[0].planes, masks[0].width, masks[0].height,
+        masks[1].planes, masks[1].width, masks[1].height, black);
+    return kOk;
 }
 
 API int CsC_BayerGainAndOffset(const BitmapImageRep* bayerRep, uint16_t* bayer, const BitmapImageRep* gainRep, const float* gain,
@@ -429,7 +453,6 @@ API int CsC_DownsampleBitmap(const BitmapImageRep* input, const uint8_t* data, i
         return fail(kInvalidParameter, "downsampling needs a bitmap and a positive maximum dimension");
     }
     int k = (std::max(w, h) + maxDimension - 1) / maxDimension, ow = std::max(w / k, 1), oh = std::max(h / k, 1);
-    size_t stride = input->Stride > 0 ? (size_t)input->Stride : (size_t)w * channels * bytes;
     *output = *input;
     output->Width = ow;
     output->Height = oh;
@@ -447,8 +470,8 @@ API int CsC_DownsampleBitmap(const BitmapImageRep* input, const uint8_t* data, i
                 int n = 0;
                 for (int by = y * k; by < std::min(h, (y + 1) * k); ++by)
                     for (int bx = x * k; bx < std::min(w, (x + 1) * k); ++bx, ++n)
-                        sum += readSample(data + by * stride + (size_t)(bx * channels + c) * bytes, input->Format.bitDepth);
-                writeSample(out + (size_t)y * output->Stride + (size_t)(x * channels + c) * bytes, input->Format.bitDepth, sum / n);
+                        sum += readSample(data + sampleOffset(input, input->Format, bx, by, c), input->Format.bitDepth);
+                writeSample(out + sampleOffset(output, output->Format, x, y, c), input->Format.bitDepth, sum / n);
             }
     return kOk;
 }

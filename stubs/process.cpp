@@ -71,17 +71,17 @@ void toSource(const Geometry& g, double ox, double oy, double& x, double& y)
     }
 }
 
-// Full-sensor values as the decode flags ask: clamped up to the black level, or with it taken off.
-std::vector<uint16_t> decodeSensor(const RawImage& image, bool clamp, bool subtract)
+// Full-sensor values as the decode flags ask: clamped up to the black level, or with it taken off;
+// then the masks.
+int decodeSensor(const RawImage& image, const ConvertingFlags* flags, bool clamp, bool subtract, std::vector<uint16_t>& s)
 {
-    std::vector<uint16_t> s = image.sensorData;
+    s = image.sensorData;
     int black = blackLevel(image);
     for (uint16_t& v : s)
     {
         v = subtract ? (uint16_t)std::max(0, v - black) : clamp ? (uint16_t)std::max<int>(v, black) : v;
     }
-    applyMasks(image, s);
-    return s;
+    return applyMasks(image, flags, subtract ? 0 : black, s);
 }
 
 float luma(const float* p)
@@ -147,7 +147,7 @@ int convert(RawImage& image, std::vector<uint16_t> sensor, const ConvertingFlags
     // Demosaic, one RGGB cell a pixel, of the active area.
     const Rect& a = image.active;
     int w = (int)a.width, h = (int)a.height, sw = image.sensorWidth;
-    float white = 65535.0f - (f->doRawBlackSubtract ? black : 0);
+    float white = 65535.0f - black;
     std::vector<float> linear((size_t)w * h * 3);
     for (int y = 0; y < h; ++y)
     {
@@ -280,7 +280,9 @@ int renderImage(RawImage& image, const ConvertingFlags* flags, std::vector<float
     double focal;
     auto saved = image.histogramRequests;
     image.histogramRequests.clear();
-    int status = convert(image, decodeSensor(image, true, false), &f, &native, &rep, nullptr, &focal);
+    std::vector<uint16_t> sensor;
+    int status = decodeSensor(image, &f, true, false, sensor);
+    if (status == kOk) status = convert(image, sensor, &f, &native, &rep, nullptr, &focal);
     image.histogramRequests = saved;
     if (status == kOk)
     {
@@ -292,11 +294,13 @@ int renderImage(RawImage& image, const ConvertingFlags* flags, std::vector<float
     return status;
 }
 
-API int CsC_DecodeToBuffer(Handle* handle, const uint8_t* decodeFlags, const ConvertingFlags*, Allocator* allocator, BitmapImageRep* rep)
+API int CsC_DecodeToBuffer(Handle* handle, const uint8_t* decodeFlags, const ConvertingFlags* flags, Allocator* allocator, BitmapImageRep* rep)
 {
     RawImage* image = imageOf(handle);
     if (!image) return kInvalidParameter;
-    std::vector<uint16_t> s = decodeSensor(*image, decodeFlags[0] == 1, decodeFlags[1] == 1);
+    std::vector<uint16_t> s;
+    int status = decodeSensor(*image, flags, decodeFlags[0] == 1, decodeFlags[1] == 1, s);
+    if (status != kOk) return status;
     describeBitmap(rep, image->sensorWidth, image->sensorHeight, formatFromCode(10));
     if (checkMemory(s.size() * 2) != kOk) return kFailed;
     memcpy(allocOutput(allocator, s.size() * 2), s.data(), s.size() * 2);
@@ -308,7 +312,9 @@ API int CsC_ProcessFromFileToRGB(Handle* handle, const uint8_t* decodeFlags, con
 {
     RawImage* image = imageOf(handle);
     if (!image) return kInvalidParameter;
-    return convert(*image, decodeSensor(*image, decodeFlags[0] == 1, decodeFlags[1] == 1), flags, allocator, rep, maskRep, focalLength);
+    std::vector<uint16_t> s;
+    int status = decodeSensor(*image, flags, decodeFlags[0] == 1, decodeFlags[1] == 1, s);
+    return status == kOk ? convert(*image, s, flags, allocator, rep, maskRep, focalLength) : status;
 }
 
 API int CsC_ProcessFromBuffer(Handle* handle, const BitmapImageRep* bayerRep, const uint16_t* bayerData, int64_t byteSize,

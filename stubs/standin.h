@@ -286,14 +286,19 @@ std::string xmpOf(const RawImage& image);
 
 // The image's black level: the sensor IFD's BlackLevel tag, else 0.
 int blackLevel(const RawImage& image);
-// Applies the gain and offset masks attached to the image to full-sensor values (masking.cpp).
-void applyMasks(const RawImage& image, std::vector<uint16_t>& sensor);
+// Applies the gain and offset masks to full-sensor values that still hold black (masking.cpp):
+// the gain scales value - black. A mask file named in the flags takes the place of the one
+// attached to the image; a named file that cannot be read is a recorded failure.
+int applyMasks(const RawImage& image, const ConvertingFlags* flags, int black, std::vector<uint16_t>& sensor);
 // Writes w x h RGB floats (0..1) as a bitmap of the format, through the allocator's slot.
 int writeBitmap(const std::vector<float>& rgb, int w, int h, const BitmapFormatRep& format, uint32_t colorSpace,
     Allocator* allocator, int slot, BitmapImageRep* rep);
 // One sample of a bit depth (1 U8 ... 6 Float64), as stored.
 double readSample(const uint8_t* p, int bitDepth);
 void writeSample(uint8_t* p, int bitDepth, double v);
+// The byte offset of sample c of pixel (x, y): planes one after another when the format is
+// planar, else interleaved rows of the rep's stride.
+size_t sampleOffset(const BitmapImageRep* rep, const BitmapFormatRep& format, int x, int y, int c);
 // Reads a bitmap of any format the writer makes into RGB floats (0..1); false when it cannot.
 bool readBitmap(const BitmapImageRep* rep, const uint8_t* data, std::vector<float>& rgb);
 // The RGB image of the active area after the decode, as convert renders it with these flags

@@ -65,7 +65,6 @@ int pixelsOf(const BitmapImageRep* rep, const uint8_t* data, uint32_t outputBitD
     px.w = turned ? h : w;
     px.h = turned ? w : h;
     px.data.assign((size_t)px.w * px.h * px.channels * px.bits / 8, 0);
-    size_t stride = rep->Stride > 0 ? (size_t)rep->Stride : (size_t)w * channels * bytes;
     for (int y = 0; y < px.h; ++y)
     {
         for (int x = 0; x < px.w; ++x)
@@ -76,8 +75,7 @@ int pixelsOf(const BitmapImageRep* rep, const uint8_t* data, uint32_t outputBitD
             int sy = rotate == 1 ? h - 1 - x : rotate == 3 ? h - 1 - y : rotate == 2 ? x : y;
             for (int c = 0; c < px.channels; ++c)
             {
-                const uint8_t* p = data + sy * stride + (size_t)(sx * channels + from[c]) * bytes;
-                double v = readSample(p, format.bitDepth) / maxOfDepth(format.bitDepth);
+                double v = readSample(data + sampleOffset(rep, format, sx, sy, from[c]), format.bitDepth) / maxOfDepth(format.bitDepth);
                 uint8_t* o = &px.data[((size_t)y * px.w + x) * px.channels * px.bits / 8 + (size_t)c * px.bits / 8];
                 if (px.isFloat) { float s = (float)v; memcpy(o, &s, 4); }
                 else if (px.bits == 8) *o = (uint8_t)std::lround(std::clamp(v, 0.0, 1.0) * 255);
@@ -212,6 +210,37 @@ std::vector<uint8_t> box(const char* type, const std::vector<uint8_t>& payload)
     }
     std::copy(payload.begin(), payload.end(), b.begin() + 8);
     return b;
+}
+
+// The JP2 file with the colour box of its header replaced by one that carries the ICC profile
+// (method 2, the profile's bytes): libopenjp2 2.5.0 cannot write a profile it is handed.
+std::vector<uint8_t> withIccProfile(const std::vector<uint8_t>& file, const uint8_t* icc, size_t n)
+{
+    auto boxSize = [](const std::vector<uint8_t>& b, size_t at) {
+        uint32_t size = (uint32_t)b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3];
+        return size == 0 ? b.size() - at : (size_t)size;
+    };
+    std::vector<uint8_t> out, colr = {2, 0, 0};
+    colr.insert(colr.end(), icc, icc + n);
+    for (size_t at = 0; at + 8 <= file.size();)
+    {
+        size_t size = std::min(boxSize(file, at), file.size() - at);
+        std::vector<uint8_t> b(file.begin() + at, file.begin() + at + size);
+        if (size >= 8 && memcmp(&b[4], "jp2h", 4) == 0)
+        {
+            std::vector<uint8_t> header;
+            for (size_t c = 8; c + 8 <= b.size(); c += std::max<size_t>(boxSize(b, c), 8))
+            {
+                std::vector<uint8_t> child = memcmp(&b[c + 4], "colr", 4) == 0 ? box("colr", colr)
+                    : std::vector<uint8_t>(b.begin() + c, b.begin() + std::min(b.size(), c + boxSize(b, c)));
+                header.insert(header.end(), child.begin(), child.end());
+            }
+            b = box("jp2h", header);
+        }
+        out.insert(out.end(), b.begin(), b.end());
+        at += std::max<size_t>(size, 8);
+    }
+    return out;
 }
 
 // The Exif block of JPEG's APP1 and JPEG 2000's Exif box: a TIFF holding the tags.
@@ -388,10 +417,13 @@ API int CsC_Jp2Writer(const char16_t* path, Handle* imageHandle, const BitmapIma
     std::vector<uint8_t> exif(kExifUuid, kExifUuid + 16), tiff = exifTiff(m), xmp(kXmpUuid, kXmpUuid + 16);
     exif.insert(exif.end(), tiff.begin(), tiff.end());
     xmp.insert(xmp.end(), m.xmp.begin(), m.xmp.end());
-    std::ofstream out(file, std::ios::binary | std::ios::app);
+    std::ifstream in(file, std::ios::binary);
+    std::vector<uint8_t> bytes((std::istreambuf_iterator<char>(in)), std::istreambuf_iterator<char>());
+    if (config->common.iccProfileSize > 0)
+        bytes = withIccProfile(bytes, config->common.iccProfileData, config->common.iccProfileSize);
     for (const auto& b : {box("uuid", exif), m.xmp.empty() ? std::vector<uint8_t>() : box("uuid", xmp)})
-        out.write((const char*)b.data(), b.size());
-    return out ? kOk : fail(kFailed, "cannot write " + file);
+        bytes.insert(bytes.end(), b.begin(), b.end());
+    return writeFile(path, bytes);
 }
 
 API int CsC_PgmWriter(const char16_t* path, Handle* imageHandle, const BitmapImageRep* rep, const uint8_t* data)

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using GARTARO.ImageSdk;
 using Xunit;
@@ -148,6 +149,45 @@ namespace GARTARO.ImageSdk.Tests
                 Assert.Equal(before.Data[36 * 10], after.Data[36 * 10]);
                 Assert.True(before.Data[0] > 0);
             }
+        }
+
+        private static readonly Func<int, int, ushort> Vignetted = (x, y) => (ushort)(20000 - 20 * ((x - 20) * (x - 20) + (y - 14) * (y - 14)));
+
+        [Fact]
+        public void MaskFilesNamedInTheConfigApplyAsAttachedMasks()
+        {
+            string maskPath = Path.GetTempFileName();
+            using (var image = Open(Vignetted))
+            {
+                new GainMaskGenerator().ComputeGainMask(image, maskPath);
+                var config = new ConvertConfig().SetOutputFormat(BitmapFormat.Rgb48);
+                byte[] plain = ((BitmapImage)image.Convert(config)).Data;
+                config.GainMaskFileName = maskPath;
+                byte[] named = ((BitmapImage)image.Convert(config)).Data;
+                Assert.NotEqual(plain, named);
+                config.GainMaskFileName = "";
+                image.SetGainMask(new Masking(maskPath));
+                Assert.Equal(named, ((BitmapImage)image.Convert(config)).Data);
+                config.OffsetMaskFileName = maskPath + ".missing";
+                Assert.ThrowsAny<SdkException>(() => image.Convert(config));
+            }
+            File.Delete(maskPath);
+        }
+
+        [Fact]
+        public void MaskedConvertEqualsTheMaskedBlackSubtractedBufferConvertedFromBuffer()
+        {
+            string maskPath = Path.GetTempFileName();
+            using (var image = Open(Vignetted))
+            {
+                new GainMaskGenerator().ComputeGainMask(image, maskPath);
+                image.SetGainMask(new Masking(maskPath));
+                var config = new ConvertConfig().SetOutputFormat(BitmapFormat.Rgb48);
+                double focal = 0;
+                var fromBuffer = (BitmapImage)image.ConvertFromBuffer(image.Decode(DecodeConfig.Defaults()), config, ref focal).Item1;
+                Assert.Equal(fromBuffer.Data, ((BitmapImage)image.Convert(config)).Data);
+            }
+            File.Delete(maskPath);
         }
 
         [Fact]

@@ -109,9 +109,37 @@ namespace GARTARO.ImageSdk.Tests
                 image.WriteAsJp2(file, bitmap, new Jp2Config { quality = Jp2ConfigQuality.LossLess });
                 Assert.Equal(bitmap.Data, Pixels(file));
                 Assert.Contains("<aerialgps:GPSEventID>4711", Encoding.UTF8.GetString(File.ReadAllBytes(file)));
-                image.WriteAsJp2(file, bitmap, new Jp2Config { quality = Jp2ConfigQuality.Low });
-                Assert.Equal(24u, new MagickImage(file).Width);
+                var lossy = new Jp2Config { quality = Jp2ConfigQuality.Low };
+                lossy.commonConfig.iccProfileData = new byte[] { 1, 2, 3, 4, 5, 6 };
+                image.WriteAsJp2(file, bitmap, lossy);
+                using (var jp2 = new MagickImage(file))
+                {
+                    Assert.Equal(24u, jp2.Width);
+                    Assert.Equal(lossy.commonConfig.iccProfileData, jp2.GetProfile("icc").ToByteArray());
+                }
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void PlanarBitmapsAreWrittenAndDownsampledAsTheirInterleavedTwins()
+        {
+            using (var image = new RawImage(SampleRaw.Create()))
+            {
+                var planarFormat = new BitmapFormat(GeneratedC.BitDepth.U16, PixelLayout.Planar, PixelComponent.Red, PixelComponent.Green, PixelComponent.Blue);
+                var planar = (BitmapImage)image.Convert(new ConvertConfig().SetOutputFormat(planarFormat));
+                var interleaved = (BitmapImage)image.Convert(new ConvertConfig().SetOutputFormat(BitmapFormat.Rgb48));
+                Func<BitmapImage, byte[]> written = bitmap =>
+                {
+                    string file = Temp(".tif");
+                    image.WriteAsTiff(file, bitmap, new TiffConfig());
+                    byte[] pixels = Pixels(file);
+                    File.Delete(file);
+                    return pixels;
+                };
+                Assert.Equal(written(interleaved), written(planar));
+                var helper = new HelperFunctions();
+                Assert.Equal(written(helper.SimpleDownSample(interleaved, 12)), written(helper.SimpleDownSample(planar, 12)));
             }
         }
 
