@@ -413,7 +413,11 @@ API int CsC_MetaObject_SetSWord(Handle* h, int16_t v) { return setValue(h, 8, &v
 API int CsC_MetaObject_SetSLong(Handle* h, int32_t v) { return setValue(h, 9, &v, 1); }
 API int CsC_MetaObject_SetFloat(Handle* h, float v) { return setValue(h, 11, &v, 1); }
 API int CsC_MetaObject_SetDouble(Handle* h, double v) { return setValue(h, 12, &v, 1); }
-API int CsC_MetaObject_SetString(Handle* h, const char* text) { return setValue(h, 2, text, (uint32_t)strlen(text) + 1); }
+API int CsC_MetaObject_SetString(Handle* h, const char* text)
+{
+    if (!text) return fail(kInvalidParameter, "no text to set");
+    return setValue(h, 2, text, (uint32_t)strlen(text) + 1);
+}
 API int CsC_MetaObject_SetURational(Handle* h, uint32_t n, uint32_t d) { uint32_t v[2] = {n, d}; return setValue(h, 5, v, 1); }
 API int CsC_MetaObject_SetSRational(Handle* h, int32_t n, int32_t d) { int32_t v[2] = {n, d}; return setValue(h, 10, v, 1); }
 API int CsC_MetaObject_SetUBytes(Handle* h, const uint8_t* v, int32_t n) { return setValue(h, 1, v, n); }

@@ -343,7 +343,7 @@ API int CsC_GetCanvasSize(Handle* handle, const ConvertingFlags* flags, int32_t*
 API int32_t CsC_RequestHistogram(Handle* handle, int stage, int bins)
 {
     RawImage* image = imageOf(handle);
-    if (!image || stage < 1 || stage > 21 || bins < 1) return 0;
+    if (!image || stage < 1 || stage > 21 || bins < 1 || image->histogramRequests.count(stage)) return 0;
     image->histogramRequests[stage] = bins;
     return 1;
 }
@@ -445,18 +445,22 @@ API int CsC_ComputeSharpnessOnRegion(Handle* handle, Allocator* allocator, Bitma
             total += g;
         }
     }
+    // The score of a mean gradient: 0 for a flat region, towards 100 for a sharp one (50 at 0.05).
+    auto score = [](double g) { return (float)(100 * g / (g + 0.05)); };
     std::vector<float> tiles(sums.size());
     for (size_t t = 0; t < tiles.size(); ++t)
-        tiles[t] = (float)(sums[t] / counts[t]);
+        tiles[t] = score(sums[t] / counts[t]);
     std::vector<float> sorted = tiles;
     std::nth_element(sorted.begin(), sorted.begin() + sorted.size() / 2, sorted.end());
     output[0] = sorted[sorted.size() / 2];
-    output[1] = (float)(total / ((double)(x1 - x0) * (y1 - y0)));
+    output[1] = score(total / ((double)(x1 - x0) * (y1 - y0)));
     if (param[0] == 1 && heatMap)
     {
-        BitmapFormatRep format = {9999, 5, 1, 0, {5, 0, 0, 0, 0}, kBoundary};
-        describeBitmap(heatMap, tw, th, format);
-        memcpy(allocOutput(allocator, tiles.size() * 4), tiles.data(), tiles.size() * 4);
+        // A tile a pixel, in five levels from black (fully sharp) to red (fully not sharp).
+        std::vector<float> rgb(tiles.size() * 3, 0);
+        for (size_t t = 0; t < tiles.size(); ++t)
+            rgb[3 * t] = std::round((100 - tiles[t]) / 25) / 4;
+        return writeBitmap(rgb, tw, th, formatFromCode(1), 1, allocator, 0, heatMap);
     }
     return kOk;
 }

@@ -401,7 +401,7 @@ API int CsC_GetGpsData(Handle* handle, uint8_t* out)
     {
         put(16, (int32_t)tagNumber(*time, 0)); put(20, (int32_t)tagNumber(*time, 1)); put(24, tagNumber(*time, 2));
     }
-    out[32] = 1;
+    // IsGpsTime (@32) stays 0: the GPS IFD's time stamp is UTC, as Exif defines it.
     put(36, kBoundary);
     put(40, (int32_t)tagNumber(*lat, 0)); put(48, tagNumber(*lat, 1) + tagNumber(*lat, 2) / 60); put(56, (int32_t)sign(1, 'S'));
     put(60, (int32_t)tagNumber(*lon, 0)); put(64, tagNumber(*lon, 1) + tagNumber(*lon, 2) / 60); put(72, (int32_t)sign(3, 'W'));
@@ -514,15 +514,18 @@ TiffTag shortTag(const std::vector<uint16_t>& values)
 std::vector<uint8_t> writeRawFile(const RawImage& image, const Ifd& main, const Ifd& exif, const Ifd& gps, const Ifd& capture, const std::string& xmp)
 {
     TiffBuilder file;
-    Ifd sensor = image.sensor, ifd0 = main;
+    Ifd sensor = image.sensor, ifd0;
+    // The metadata's tags, less the structural ones, which are the image's own (as the writers do).
+    for (const auto& [tag, value] : main)
+        if (!isStructural(tag)) ifd0[tag] = value;
+    for (const auto& [tag, value] : image.main)
+        if (isStructural(tag)) ifd0[tag] = value;
     sensor[273] = longTag({file.blob(image.sensorData.data(), image.sensorData.size() * 2)});
     sensor[279] = longTag({(uint32_t)image.sensorData.size() * 2});
     ifd0[330] = longTag({file.ifd(sensor)});
     const std::pair<uint16_t, const Ifd*> pointers[] = {{kExifIfd, &exif}, {kGpsIfd, &gps}, {kCaptureIfd, &capture}};
     for (const auto& [tag, ifd] : pointers)
         if (!ifd->empty()) ifd0[tag] = longTag({file.ifd(*ifd)});
-    for (uint16_t tag : {256, 257, 258, 259, 262, 277})
-        if (const TiffTag* t = findTag(image.main, tag)) ifd0[tag] = *t;
     ifd0.erase(700);
     if (!xmp.empty()) ifd0[700] = tiffTag(1, (uint32_t)xmp.size(), xmp.data());
     ifd0[273] = longTag({file.blob(image.preview.data(), image.preview.size())});

@@ -148,14 +148,29 @@ int checkMemory(size_t n)
     return fail(kFailed, message);
 }
 
+// The buffers in use are always counted, for the memory limit; allocations, releases and the
+// peak only while tracking is on, each sent to the printer (verbose) once the lock is let go, as
+// a handler may call back into the stand-in.
 void* trackedAlloc(size_t n)
 {
-    std::lock_guard<std::mutex> lock(gMemoryMutex);
+    std::string message;
     void* p = malloc(n ? n : 1);
-    gBuffers[p] = n;
-    ++gAllocations;
-    gInUse += n;
-    gPeak = std::max(gPeak, gInUse);
+    {
+        std::lock_guard<std::mutex> lock(gMemoryMutex);
+        gBuffers[p] = n;
+        gInUse += n;
+        if (gTracking)
+        {
+            ++gAllocations;
+            message = "memory: allocated " + std::to_string(n) + " bytes";
+            if (gInUse > gPeak)
+            {
+                gPeak = gInUse;
+                message += "; new peak " + std::to_string(gPeak) + " bytes";
+            }
+        }
+    }
+    if (!message.empty()) logMessage(5, message);
     return p;
 }
 
@@ -165,15 +180,23 @@ void trackedFree(void* p)
     {
         return;
     }
-    std::lock_guard<std::mutex> lock(gMemoryMutex);
-    auto it = gBuffers.find(p);
-    if (it != gBuffers.end())
+    std::string message;
     {
-        gInUse -= it->second;
-        ++gReleases;
-        gBuffers.erase(it);
+        std::lock_guard<std::mutex> lock(gMemoryMutex);
+        auto it = gBuffers.find(p);
+        if (it != gBuffers.end())
+        {
+            gInUse -= it->second;
+            if (gTracking)
+            {
+                ++gReleases;
+                message = "memory: released " + std::to_string(it->second) + " bytes";
+            }
+            gBuffers.erase(it);
+        }
     }
     free(p);
+    if (!message.empty()) logMessage(5, message);
 }
 
 API int CsC_GetLatestErrorDescription(Allocator* allocator)

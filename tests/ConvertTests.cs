@@ -122,6 +122,7 @@ namespace GARTARO.ImageSdk.Tests
             using (var image = Open())
             {
                 Assert.True(image.RequestHistogram(HistogramStage.beforeGamma, 64));
+                Assert.False(image.RequestHistogram(HistogramStage.beforeGamma, 32));
                 Assert.False(image.GetHistogramStage(out Histogram none, HistogramStage.beforeGamma));
                 image.Convert(new ConvertConfig());
                 Assert.True(image.GetHistogramStage(out Histogram hist, HistogramStage.beforeGamma));
@@ -203,16 +204,20 @@ namespace GARTARO.ImageSdk.Tests
         }
 
         [Fact]
-        public void SharpRegionScoresAboveABlurredOne()
+        public void SharpnessScoresFromZeroForAFlatRegionTowardsHundredAndMapsTilesBlackToRed()
         {
-            using (var image = Open((x, y) => (ushort)(x < 20 ? ((x / 2 + y / 2) % 2 == 0 ? 40000 : 2000) : 20000 + 200 * x)))
+            using (var image = Open((x, y) => (ushort)(x < 20 ? ((x / 2 + y / 2) % 2 == 0 ? 40000 : 2000) : 20000)))
             {
                 var parameters = new SharpnessMetricParams { outputSharpnessHeatMap = true };
                 var sharp = image.ComputeSharpnessOnRegion(new Rect { X = 0, Y = 0, Width = 16, Height = 16 }, parameters);
-                var smooth = image.ComputeSharpnessOnRegion(new Rect { X = 20, Y = 0, Width = 16, Height = 16 }, parameters);
-                Assert.True(sharp.globalSharpness > 10 * smooth.globalSharpness);
-                Assert.True(sharp.medianSharpness > smooth.medianSharpness);
-                Assert.Equal((2, 2), (sharp.sharpnessHeatMap.Width, sharp.sharpnessHeatMap.Height));
+                var flat = image.ComputeSharpnessOnRegion(new Rect { X = 20, Y = 0, Width = 16, Height = 16 }, parameters);
+                Assert.InRange(sharp.globalSharpness, 80, 100);
+                Assert.InRange(sharp.medianSharpness, 80, 100);
+                Assert.Equal((0f, 0f), (flat.globalSharpness, flat.medianSharpness));
+                var both = image.ComputeSharpnessOnRegion(new Rect { X = 0, Y = 0, Width = 32, Height = 8 }, parameters).sharpnessHeatMap;
+                Assert.Equal((4, 1, BitmapFormat.Rgb24), (both.Width, both.Height, (int)both.Format));
+                Assert.Equal(new byte[] { 0, 0, 0 }, both.Data.Take(3));
+                Assert.Equal(new byte[] { 255, 0, 0 }, both.Data.Skip(9));
             }
         }
 

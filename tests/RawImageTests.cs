@@ -88,6 +88,7 @@ namespace GARTARO.ImageSdk.Tests
                 Assert.Equal(image.GpsAltitude().Value, gps.AltitudeMeters.DecimalValue, 9);
                 Assert.Equal((2026u, 12u, 14u, 10, 20, 30.0), (gps.GpsDateTimeStamp.Year, gps.GpsDateTimeStamp.Month, gps.GpsDateTimeStamp.Day,
                     gps.GpsDateTimeStamp.Hours, gps.GpsDateTimeStamp.Minutes, gps.GpsDateTimeStamp.Seconds));
+                Assert.False(gps.GpsDateTimeStamp.IsGpsTime);
                 Assert.Equal(4711, image.GetGpsEventId());
                 Assert.Equal(4711ul, image.GpsEventId());
                 ImuData imu = image.GetImuData();

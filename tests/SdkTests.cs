@@ -50,9 +50,10 @@ namespace GARTARO.ImageSdk.Tests
             GC.Collect();
             GC.WaitForPendingFinalizers();
             var messages = new List<string>();
+            var verbose = new List<string>();
             Func<int, long> figure = k => long.Parse(System.Text.RegularExpressions.Regex.Matches(messages.Last(), @"\d+")[k].Value);
             Sdk.EnableMemoryTracking(true);
-            Sdk.SetLoggingHandler((level, message) => { if (level == Sdk.LogMessageLevel.INFO) messages.Add(message); });
+            Sdk.SetLoggingHandler((level, message) => (level == Sdk.LogMessageLevel.INFO ? messages : verbose).Add(message));
             try
             {
                 using (var image = new RawImage(SampleRaw.Create()))
@@ -64,9 +65,20 @@ namespace GARTARO.ImageSdk.Tests
                         Sdk.PrintMemoryLog();
                         Assert.Equal((allocations + 1, inUse + 36 * 24 * 3), (figure(0), figure(2)));
                         Assert.True(figure(3) >= figure(2));
+                        Assert.Contains(verbose, m => m.Contains("allocated " + 36 * 24 * 3 + " bytes"));
                     }
                     Sdk.PrintMemoryLog();
                     Assert.Equal((releases + 1, inUse), (figure(1), figure(2)));
+                    Assert.Equal("memory: released " + 36 * 24 * 3 + " bytes", verbose.Last());
+                    Assert.Contains(verbose, m => m.Contains("new peak"));
+                    // While tracking is off, nothing is counted or sent.
+                    Sdk.EnableMemoryTracking(false);
+                    verbose.Clear();
+                    image.Convert(new ConvertConfig(), useNativeMemory: true).Dispose();
+                    Assert.Empty(verbose);
+                    Sdk.EnableMemoryTracking(true);
+                    Sdk.PrintMemoryLog();
+                    Assert.Equal((allocations + 1, releases + 1), (figure(0), figure(1)));
                 }
             }
             finally

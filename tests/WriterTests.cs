@@ -209,6 +209,7 @@ namespace GARTARO.ImageSdk.Tests
                 Assert.True(made.SetWritable(false));
                 Assert.False(made.SetString("other"));
                 Assert.True(made.SetWritable(true));
+                Assert.False(made.SetString(null));
                 Assert.True(db.CreateObject("exif:37378").SetDoubles(new[] { 1.5, 2.5 }));
                 Assert.Equal(new[] { 1.5, 2.5 }, db.GetObject("exif:37378").GetDoubles(ref error));
                 Assert.True(db.GetObject("tiff:256").IsReadOnly());
@@ -229,6 +230,15 @@ namespace GARTARO.ImageSdk.Tests
                 Assert.Contains("<shop:owner>Ann</shop:owner>", reopened.GetXmpPacket());
                 Assert.Contains("xmlns:shop=\"http://example.org/shop/\"", reopened.GetXmpPacket());
             }
+            // A structural tag set in the database does not take the place of the file's own.
+            using (var image = new RawImage(SampleRaw.Create(withGpsAndXmp: false)))
+            using (var db = new MetaDataBase(image))
+            {
+                Assert.True(db.CreateObject("tiff:34853").SetULong(123456) == 0);
+                image.WriteAsIiq(file, db);
+            }
+            using (var reopened = new RawImage(file))
+                Assert.Null(reopened.GetGpsData());
             File.Delete(file);
         }
 
