@@ -551,7 +551,7 @@ namespace GARTARO.ImageSdk
             {
                 switch (tagId.Type)
                 {
-                    // Base and Cred tags are read through the TIFF tag call, while Capture tags
+                    // Tiff and Exif tags are read through the TIFF tag call, while Capture tags
                     // use a separate call. Any other type is rejected before anything native runs.
                     case TagType.Tiff:
                     case TagType.Exif:

@@ -90,6 +90,7 @@ namespace GARTARO.ImageSdk.Tests
                 Assert.Empty(stitching.GetFineCalibration());
                 stitching.SetFineCalibration(new byte[] { 9, 8, 7, 0, 255 });
                 Assert.Equal(new byte[] { 9, 8, 7, 0, 255 }, stitching.GetFineCalibration());
+                Assert.Equal(4, Assert.Throws<SdkException>(() => stitching.SetFineCalibration(null)).Code);
             }
         }
     }

@@ -1601,12 +1601,6 @@ namespace GARTARO.ImageSdk.CInterface
             public uint boundaryCheck = 4207853790u;
         }
         /// <summary>
-        /// Every field is laid out in sequence with 8-byte packing, so field order, field types and
-        /// MarshalAs sizes must match the native structure exactly. Adding, removing or reordering
-        /// a field shifts every field after it. Flags are single bytes holding kFalse or kTrue, not
-        /// bool, because a bool field would marshal as four bytes.
-        /// </summary>
-        /// <summary>
         /// A one-dimensional array as native code receives it: a pointer slot holding a
         /// SAFEARRAY-shaped descriptor { uint16 cDims = 1; uint16 fFeatures; uint32 cbElements;
         /// uint32 cLocks; void* pvData; uint32 cElements; int32 lLbound = 0 } (32 bytes), with the
@@ -1625,6 +1619,8 @@ namespace GARTARO.ImageSdk.CInterface
 
             private SafeArrayField(Array source, int elementSize)
             {
+                // A null array is no array: the slot stays empty, as a null SAFEARRAY was.
+                if (source == null) return;
                 descriptor = (IntPtr)NativeMemory.AllocZeroed((nuint)(32 + source.Length * elementSize));
                 *(ushort*)descriptor = 1;
                 *(uint*)(descriptor + 4) = (uint)elementSize;
@@ -1675,6 +1671,12 @@ namespace GARTARO.ImageSdk.CInterface
             public static implicit operator SafeArrayField(byte[] source) { return new SafeArrayField(source, 1); }
         }
 
+        /// <summary>
+        /// Every field is laid out in sequence with 8-byte packing, so field order, field types and
+        /// MarshalAs sizes must match the native structure exactly. Adding, removing or reordering
+        /// a field shifts every field after it. Flags are single bytes holding kFalse or kTrue, not
+        /// bool, because a bool field would marshal as four bytes.
+        /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 8)]
         public class CsC_ConvertingFlags
         {
