@@ -109,16 +109,10 @@ bool isBayer16(const BitmapImageRep* rep)
 
 int applyMasks(const RawImage& image, const ConvertingFlags* flags, int black, std::vector<uint16_t>& sensor)
 {
-    Mask masks[2];
-    masks[0].width = image.gainMaskWidth;
-    masks[0].height = image.gainMaskHeight;
-    masks[1].width = image.offsetMaskWidth;
-    masks[1].height = image.offsetMaskHeight;
-    for (int c = 0; c < 3; ++c)
-    {
-        masks[0].planes[c] = image.gainMask[c];
-        masks[1].planes[c] = image.offsetMask[c];
-    }
+    // The masks attached to the image, each unless the flags name a file in its place.
+    const std::vector<float>* planes[2] = {image.gainMask, image.offsetMask};
+    int sizes[2][2] = {{image.gainMaskWidth, image.gainMaskHeight}, {image.offsetMaskWidth, image.offsetMaskHeight}};
+    Mask named[2];
     const SafeArray* names[2] = {flags ? flags->gainMaskFileName : nullptr, flags ? flags->offsetMaskFileName : nullptr};
     for (int k = 0; k < 2; ++k)
     {
@@ -126,17 +120,21 @@ int applyMasks(const RawImage& image, const ConvertingFlags* flags, int black, s
         std::u16string name;
         for (uint32_t i = 0; names[k] && i < names[k]->cElements; ++i)
             name += ((const char16_t*)names[k]->pvData)[i];
+        if (name.empty())
+            continue;
         std::string error;
-        if (!name.empty() && !readMask(fromUtf16(name.c_str()), masks[k] = Mask(), error))
+        if (!readMask(fromUtf16(name.c_str()), named[k], error))
         {
             return fail(kInvalidParameter, error);
         }
+        planes[k] = named[k].planes;
+        sizes[k][0] = named[k].width;
+        sizes[k][1] = named[k].height;
     }
     BitmapImageRep rep = {};
     rep.Width = image.sensorWidth;
     rep.Height = image.sensorHeight;
-    gainAndOffset(&rep, sensor.data(), masks[0].planes, masks[0].width, masks[0].height,
-        masks[1].planes, masks[1].width, masks[1].height, black);
+    gainAndOffset(&rep, sensor.data(), planes[0], sizes[0][0], sizes[0][1], planes[1], sizes[1][0], sizes[1][1], black);
     return kOk;
 }
 

@@ -417,8 +417,11 @@ API int CsC_Jp2Writer(const char16_t* path, Handle* imageHandle, const BitmapIma
     std::vector<uint8_t> exif(kExifUuid, kExifUuid + 16), tiff = exifTiff(m), xmp(kXmpUuid, kXmpUuid + 16);
     exif.insert(exif.end(), tiff.begin(), tiff.end());
     xmp.insert(xmp.end(), m.xmp.begin(), m.xmp.end());
-    std::ifstream in(file, std::ios::binary);
-    std::vector<uint8_t> bytes((std::istreambuf_iterator<char>(in)), std::istreambuf_iterator<char>());
+    std::vector<uint8_t> bytes;
+    {
+        std::ifstream in(file, std::ios::binary);
+        bytes.assign(std::istreambuf_iterator<char>(in), std::istreambuf_iterator<char>());
+    }
     if (config->common.iccProfileSize > 0)
         bytes = withIccProfile(bytes, config->common.iccProfileData, config->common.iccProfileSize);
     for (const auto& b : {box("uuid", exif), m.xmp.empty() ? std::vector<uint8_t>() : box("uuid", xmp)})
