@@ -143,7 +143,7 @@ namespace GARTARO.ImageSdk
 
         public override bool Equals(object obj)
         {
-            if (obj == null)
+            if (!(obj is BitmapFormat))
                 return false;
             BitmapFormat rhs = (BitmapFormat)obj;
 

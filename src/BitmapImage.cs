@@ -51,7 +51,7 @@ namespace GARTARO.ImageSdk
 
             // Rows are packed with no padding. For example, Rgb48 at 100 x 50 gives 16/8*3 = 6
             // bytes per pixel, a stride of 600 and a ByteSize of 30000.
-            mImageRep.ByteSize = width * height * mImageRep.BitsPerSample / 8 * mImageRep.SamplesPerPixel;
+            mImageRep.ByteSize = (long)width * height * mImageRep.BitsPerSample / 8 * mImageRep.SamplesPerPixel;
             mImageRep.Stride = width * mImageRep.BitsPerSample / 8 * mImageRep.SamplesPerPixel;
             mImageRep.ColorSpace = 1;
             Data = new byte[mImageRep.ByteSize];

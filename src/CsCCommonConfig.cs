@@ -153,13 +153,15 @@ namespace GARTARO.ImageSdk
 
             if (this.stringValue != null)
             {
-                // The unmanaged buffer is not tracked in garbageHandler and is not disposed here,
-                // so result.data stays valid after this method returns.
-                Utf8String utf8Str = new Utf8String(this.stringValue);
-                // BufferLength is the UTF-8 byte length without a terminating zero, so a
+                // The UTF-8 bytes are pinned and tracked in garbageHandler like the arrays below, so
+                // result.data stays valid until the caller frees the handles.
+                byte[] utf8Bytes = Encoding.UTF8.GetBytes(this.stringValue);
+                GCHandle handle = GCHandle.Alloc(utf8Bytes, GCHandleType.Pinned);
+                garbageHandler.Add(handle);
+                // The count is the UTF-8 byte length without a terminating zero, so a
                 // multi-byte character counts as more than one.
-                result.count = utf8Str.BufferLength;
-                result.data = utf8Str.IntPtr;
+                result.count = utf8Bytes.Length;
+                result.data = handle.AddrOfPinnedObject();
                 result.valueType = CsC_GeoTiffValueType.CsC_GeoTiffValueTypeAscii;
             }
             else if (doubleArrayValue != null)

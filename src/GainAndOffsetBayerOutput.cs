@@ -18,12 +18,12 @@ namespace GARTARO.ImageSdk
         }
 
         /// <summary>
-        /// Errors from the native deallocation are passed to Sdk.ThrowIfError on the finalizer
-        /// thread.
+        /// Errors from the native deallocation are not thrown, since an exception on the finalizer
+        /// thread would end the process.
         /// </summary>
         ~GainAndOffsetBayerOutput()
         {
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_Deallocate(mhandle));
+            CsC_GainAndOffsetBayerOutput_Deallocate(mhandle);
         }
 
         public void SetGainRed(MutableBitmapImageFloat mask)

@@ -115,7 +115,7 @@ namespace GARTARO.ImageSdk
                     seekPointer = ((seekPointer + offset) >= Size) ? Size - 1 : (seekPointer + offset);
                     break;
                 case System.IO.SeekOrigin.End:
-                    seekPointer = ((Size -1 + offset) >= Size) ? seekPointer : (Size - 1 + offset);
+                    seekPointer = ((Size + offset) > Size) ? seekPointer : (Size + offset);
                     break;
                 default:
                     break;

@@ -128,10 +128,10 @@ namespace GARTARO.ImageSdk
                   return 1.0 * this.URationalValue.Item1 / this.URationalValue.Item2;
                case ImageTagType.ifdSRATIONAL:
                   return 1.0 * this.RationalValue.Item1 / this.RationalValue.Item2;
-               case ImageTagType.ifdFLOAT:
                case ImageTagType.ifdDOUBLE:
-                  // FLOAT and DOUBLE both reinterpret the 32-bit inline value as a
-                  // single-precision float.
+                  // DOUBLE reads the 8-byte payload; FLOAT reinterprets the 32-bit inline value.
+                  return BitConverter.ToDouble(this.Data, 0);
+               case ImageTagType.ifdFLOAT:
                   Single _value = BitConverter.ToSingle(BitConverter.GetBytes(this.mValue), 0);
                   return _value;
             }

@@ -1037,9 +1037,8 @@ namespace GARTARO.ImageSdk
 			CsC_Point2D c_point = new CsC_Point2D();
 			c_point.x = point.x;
 			c_point.y = point.y;
-			// The native result is not passed to ThrowIfError. The color channels are narrowed
-			// from double to float below.
-			CFunctions.CsC_PickWhiteBalanceGain(mImageHandle, config.mFlags, c_point, radius, color);
+			// The color channels are narrowed from double to float below.
+			Sdk.ThrowIfError(CFunctions.CsC_PickWhiteBalanceGain(mImageHandle, config.mFlags, c_point, radius, color));
 
 			return new Color((float)color.Red, (float)color.Green, (float)color.Blue);
 		}
@@ -1097,7 +1096,7 @@ namespace GARTARO.ImageSdk
             CsC_TiffConfig TiffConfigConvert = config.convert(out tiffConfigGarbageList);
             CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
-            ScopedCleanup cleanup = new ScopedCleanup(()=>{
+            using ScopedCleanup cleanup = new ScopedCleanup(()=>{
                 //Free the garbage collected regions after the C function calls returns
                     foreach(GCHandle gcHandle in tiffConfigGarbageList) gcHandle.Free();
             });
@@ -1127,7 +1126,7 @@ namespace GARTARO.ImageSdk
 			CsC_TiffConfig TiffConfigConvert = config.convert(out tiffConfigGarbageList);
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
-			ScopedCleanup cleanup = new ScopedCleanup(() => {
+			using ScopedCleanup cleanup = new ScopedCleanup(() => {
 				//Free the garbage collected regions after the C function calls returns
 				foreach (GCHandle gcHandle in tiffConfigGarbageList) gcHandle.Free();
 			});
@@ -1158,7 +1157,7 @@ namespace GARTARO.ImageSdk
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 			
 
-			ScopedCleanup cleanup = new ScopedCleanup(() => {
+			using ScopedCleanup cleanup = new ScopedCleanup(() => {
 				//Free the garbage collected regions after the C function calls returns
 				foreach (GCHandle gcHandle in configGarbageList) gcHandle.Free();
 			});
@@ -1190,7 +1189,7 @@ namespace GARTARO.ImageSdk
             CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
 
-            ScopedCleanup cleanup = new ScopedCleanup(() => {
+            using ScopedCleanup cleanup = new ScopedCleanup(() => {
                 //Free the garbage collected regions after the C function calls returns
                 foreach (GCHandle gcHandle in configGarbageList) gcHandle.Free();
             });
@@ -1226,7 +1225,7 @@ namespace GARTARO.ImageSdk
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 			
 
-			ScopedCleanup cleanup = new ScopedCleanup(() => {
+			using ScopedCleanup cleanup = new ScopedCleanup(() => {
 				//Free the garbage collected regions after the C function calls returns
 				foreach (GCHandle gcHandle in configGarbageList) gcHandle.Free();
 			});
@@ -1258,6 +1257,10 @@ namespace GARTARO.ImageSdk
 
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
+			using ScopedCleanup cleanup = new ScopedCleanup(() => {
+				//Free the garbage collected regions after the C function calls returns
+				foreach (GCHandle gcHandle in configGarbageList) gcHandle.Free();
+			});
 			//by declaring below function using this, we ensure that the boh handle is kept alive with the GC until the unsafe PInvoke call has returned
 			using (IIntPtrProvidable providable = bitmap.GetIntPtr())
             {

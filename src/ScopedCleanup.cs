@@ -42,10 +42,10 @@ namespace GARTARO.ImageSdk
         {
             if (!disposedValue)
             {
-                // The flag is set only after the action returns. If the action throws, a later
-                // Dispose call or the finalizer will run it again.
-                mCleanFunc();
+                // The flag is set before the action runs. If the action throws, neither a later
+                // Dispose call nor the finalizer runs it again.
                 disposedValue = true;
+                mCleanFunc();
             }
         }
 

@@ -25,6 +25,7 @@ namespace GARTARO.ImageSdk.Tests
             Assert.Equal(components, format.PixelComponent);
             Assert.Equal(code, (int)format);
             Assert.Equal(new[] { 8, 16, 32 }[(int)depth / 2], format.GetBitsPerSample());
+            Assert.False(format.Equals(code));
         }
 
         [Fact]
@@ -52,6 +53,8 @@ namespace GARTARO.ImageSdk.Tests
             BitmapImage small = new HelperFunctions().SimpleDownSample(bitmap, 2);
             Assert.Equal((2, 1, BitmapFormat.Grey8), (small.Width, small.Height, (int)small.Format));
             Assert.Equal(new byte[] { 10, 33 }, small.Data);
+            // 16384 x 8193 Grey16 is past int range in bits, not in bytes.
+            Assert.Equal(16384L * 8193 * 2, new BitmapImage(16384, 8193, BitmapFormat.Grey16).Data.LongLength);
         }
 
         [Fact]

@@ -92,6 +92,11 @@ namespace GARTARO.ImageSdk.Tests
                 {
                     Assert.Equal(managed.Data, native.Data.ToArray());
                     Assert.Equal(managed.Data, native.PromoteToBitmapImage().Data);
+                    Assert.Equal(native.Data.Length - 2, native.Data.Seek(-2, SeekOrigin.End));
+                    var tail = new byte[4];
+                    Assert.Equal(2, native.Data.Read(tail, 0, 4));
+                    Assert.Equal(managed.Data.Skip(managed.Data.Length - 2), tail.Take(2));
+                    Assert.Equal(0, native.Data.Read(tail, 0, 4));
                 }
                 BitmapImage mask = null;
                 double focal = 0;
@@ -200,6 +205,8 @@ namespace GARTARO.ImageSdk.Tests
                 Assert.Equal((10000f - Black) / (30000f - Black), gains.Red, 4);
                 Assert.Equal(1f, gains.Green);
                 Assert.Equal(1f, gains.Blue, 3);
+                var ex = Assert.Throws<SdkException>(() => image.PickWhiteBalanceGain(new ConvertConfig(), new Point2D(-100, -100), 3));
+                Assert.Equal(4, ex.Code);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using GARTARO.ImageSdk;
 using GARTARO.ImageSdk.GpsExtensions;
@@ -106,6 +107,20 @@ namespace GARTARO.ImageSdk.Tests
                 Assert.Null(image.GetGpsEventId());
                 Assert.Equal("", image.GetXmpPacket());
             }
+            WeakReference read = ReadLatitudeOfADisposedImage();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(read.IsAlive);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference ReadLatitudeOfADisposedImage()
+        {
+            var image = new RawImage(SampleRaw.Create());
+            image.GpsLatitude();
+            image.Dispose();
+            return new WeakReference(image);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using GARTARO.ImageSdk;
 using ImageMagick;
@@ -117,8 +118,25 @@ namespace GARTARO.ImageSdk.Tests
                     Assert.Equal(24u, jp2.Width);
                     Assert.Equal(lossy.commonConfig.iccProfileData, jp2.GetProfile("icc").ToByteArray());
                 }
+                // The overload with a database releases the pinned config parts once it returns.
+                WeakReference icc = WriteJp2WithDatabase(image, file);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                GC.Collect();
+                Assert.False(icc.IsAlive);
+                Assert.Equal(bitmap.Data, Pixels(file));
                 File.Delete(file);
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference WriteJp2WithDatabase(RawImage image, string file)
+        {
+            var config = new Jp2Config { quality = Jp2ConfigQuality.LossLess };
+            config.commonConfig.iccProfileData = new byte[] { 1, 2, 3, 4, 5, 6 };
+            using (var db = new MetaDataBase(image))
+                image.WriteAsJp2(file, Pattern(), db, config);
+            return new WeakReference(config.commonConfig.iccProfileData);
         }
 
         [Fact]
@@ -210,8 +228,8 @@ namespace GARTARO.ImageSdk.Tests
                 Assert.False(made.SetString("other"));
                 Assert.True(made.SetWritable(true));
                 Assert.False(made.SetString(null));
-                Assert.True(db.CreateObject("exif:37378").SetDoubles(new[] { 1.5, 2.5 }));
-                Assert.Equal(new[] { 1.5, 2.5 }, db.GetObject("exif:37378").GetDoubles(ref error));
+                Assert.True(db.CreateObject("exif:37378").SetDoubles(new[] { 0.1, 2.5 }));
+                Assert.Equal(new[] { 0.1, 2.5 }, db.GetObject("exif:37378").GetDoubles(ref error));
                 Assert.True(db.GetObject("tiff:256").IsReadOnly());
                 Assert.False(db.GetObject("tiff:256").SetULong(5) == 0);
                 Assert.True(db.GetObject("exif:33437").SetDisabled(true));
@@ -226,6 +244,7 @@ namespace GARTARO.ImageSdk.Tests
             {
                 Assert.False(reopened.TagExists(TagId.FNumber));
                 Assert.Equal(400u, reopened.GetTag(TagId.IsoSpeedRatings).UIntValue);
+                Assert.Equal(0.1, reopened.GetTag(TagId.ApertureValue).DoubleValue);
                 Assert.Equal("Lens 80mm", reopened.GetTag(TagId.LensName).StringValue);
                 Assert.Contains("<shop:owner>Ann</shop:owner>", reopened.GetXmpPacket());
                 Assert.Contains("xmlns:shop=\"http://example.org/shop/\"", reopened.GetXmpPacket());

@@ -2421,7 +2421,7 @@ namespace GARTARO.ImageSdk.CInterface
             public UInt32 major;
             public UInt32 minor;
             public UInt32 build;
-            public UInt32 boundaryCheck;
+            public UInt32 boundaryCheck = 4207853790u;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
 namespace GARTARO.ImageSdk.GpsExtensions
@@ -243,7 +244,7 @@ namespace GARTARO.ImageSdk.GpsExtensions
 
 		private static Regex ExtractYawRef = new Regex("<aerialgps:GPSIMUYawRef>(.*)<\\/aerialgps:GPSIMUYawRef>");
 
-		private static Dictionary<RawImage, string> xmlCache = new Dictionary<RawImage, string>();
+		private static ConditionalWeakTable<RawImage, string> xmlCache = new ConditionalWeakTable<RawImage, string>();
 
 		private static double GetRational(Match match)
 		{
@@ -258,14 +259,15 @@ namespace GARTARO.ImageSdk.GpsExtensions
 		private static string LoadXml(RawImage image)
 		{
 			// The first read for each image is cached, including a null result. Later calls never
-			// re-read the tag for that image.
-			if (xmlCache.ContainsKey(image))
+			// re-read the tag for that image. The cache holds the image weakly, so an entry goes
+			// when its image is collected.
+			if (xmlCache.TryGetValue(image, out string cached))
 			{
-				return xmlCache[image];
+				return cached;
 			}
 
 			string xml = image.GetTag(TagId.XmpPacket).StringValue;
-			xmlCache[image] = xml;
+			xmlCache.AddOrUpdate(image, xml);
 			return xml;
 		}
 
