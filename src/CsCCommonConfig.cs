@@ -192,51 +192,5 @@ namespace GARTARO.ImageSdk
 
             return result;
         }
-
-        /// <summary>
-        /// Holds a UTF-8 copy of a string in unmanaged memory that must be released with Dispose.
-        /// </summary>
-        internal class Utf8String : IDisposable
-        {
-
-            private IntPtr iPtr;
-            private int iBufferSize;
-
-            public IntPtr IntPtr
-            {
-                get { return this.iPtr; }
-            }
-
-            public int BufferLength
-            {
-                get { return this.iBufferSize; }
-            }
-
-            public Utf8String(string aValue)
-            {
-                // A null input leaves both the pointer and the length at zero, and Dispose then
-                // does nothing.
-                if (aValue == null) {
-                    iPtr = IntPtr.Zero;
-                    return;
-                }
-
-                byte[] bytes = Encoding.UTF8.GetBytes(aValue);
-                this.iPtr = Marshal.AllocHGlobal(bytes.Length);
-                Marshal.Copy(bytes, 0, this.iPtr, bytes.Length);
-                this.iBufferSize = bytes.Length;
-            }
-
-            public void Dispose()
-            {
-                if (this.iPtr != IntPtr.Zero)
-                {
-                    Marshal.FreeHGlobal(this.iPtr);
-                    // Clearing the pointer makes a second Dispose call a no-op instead of freeing
-                    // the memory twice.
-                    this.iPtr = IntPtr.Zero;
-                }
-            }
-        }
     }
 }
