@@ -922,12 +922,12 @@ public class ConvertConfig
             float newValue = AerialDehazingAmountRange.TrimmedValue(value);
             if (!AerialDehazingAmountRange.IsDefault(newValue))
             {
-                mFlags.aerialDehazingEnabled = 1;
+                mFlags.aerialDehazingEnabled = kTrue;
                 mFlags.aerialDehazingAmount = newValue;
             }
             else
             {
-                mFlags.aerialDehazingEnabled = 0;
+                mFlags.aerialDehazingEnabled = kFalse;
             }
         }
     }
@@ -1145,13 +1145,13 @@ public class ConvertConfig
         // Setting either threshold also switches the exposure warning mask on. Clearing
         // ExposureWarningMaskEnabled afterwards is the only way to keep the threshold without the
         // mask.
-        set { mFlags.exposureWarningMaskEnabled = 1; mFlags.exposureWarningThresholdOver = value; }
+        set { mFlags.exposureWarningMaskEnabled = kTrue; mFlags.exposureWarningThresholdOver = value; }
     }
 
     public float ExposureWarningThresholdUnder
     {
         get { return mFlags.exposureWarningThresholdUnder; }
-        set { mFlags.exposureWarningMaskEnabled = 1; mFlags.exposureWarningThresholdUnder = value; }
+        set { mFlags.exposureWarningMaskEnabled = kTrue; mFlags.exposureWarningThresholdUnder = value; }
     }
 
     public bool ClipWarningMaskEnabled
@@ -1164,7 +1164,7 @@ public class ConvertConfig
     {
         get { return mFlags.clipWarningCount; }
         // Setting the count also switches the clip warning mask on.
-        set { mFlags.clipWarningMaskEnabled = 1; mFlags.clipWarningCount = value; }
+        set { mFlags.clipWarningMaskEnabled = kTrue; mFlags.clipWarningCount = value; }
     }
 
     /// <summary>
@@ -1278,7 +1278,7 @@ public class ConvertConfig
     public ConvertConfig SetCrop(int x, int y, int width, int height)
     {
         // The crop flag is set whatever the size. Width and height are not checked here.
-        mFlags.crop = 1;
+        mFlags.crop = kTrue;
         mFlags.x = x;
         mFlags.y = y;
         mFlags.width = width;
@@ -1305,7 +1305,7 @@ public class ConvertConfig
     {
         // All crop fields go back to 0, so the Crop property then reads as an empty rectangle at
         // the origin.
-        mFlags.crop = 0;
+        mFlags.crop = kFalse;
         mFlags.x = 0;
         mFlags.y = 0;
         mFlags.width = 0;
@@ -1320,7 +1320,7 @@ public class ConvertConfig
     /// <returns></returns>
     public ConvertConfig ResetOutputScaling()
     {
-        mFlags.scale = 0;
+        mFlags.scale = kFalse;
         mFlags.scaleFactor = 0.0;
         mFlags.destHeight = 0;
         mFlags.destWidth = 0;
@@ -1343,7 +1343,7 @@ public class ConvertConfig
                 "scaleFactor", "scaleFactor", scaleFactor));
         }
 
-        mFlags.scale = 1;
+        mFlags.scale = kTrue;
         // Scale factor, width and height are mutually exclusive. Setting one clears the other two.
         mFlags.scaleFactor = (float)scaleFactor;
         mFlags.destWidth = 0;
@@ -1362,7 +1362,7 @@ public class ConvertConfig
     {
 
         // The width is stored unchecked; 0 reads back as a null OutputWidth.
-        mFlags.scale = 1;
+        mFlags.scale = kTrue;
         mFlags.scaleFactor = 0.0;
         mFlags.destWidth = destinationWidth;
         mFlags.destHeight = 0;
@@ -1378,7 +1378,7 @@ public class ConvertConfig
     /// <returns></returns>
     public ConvertConfig SetOutputHeight(int destinationHeight)
     {
-        mFlags.scale = 1;
+        mFlags.scale = kTrue;
         mFlags.scaleFactor = 0.0;
         mFlags.destWidth = 0;
         mFlags.destHeight = destinationHeight;

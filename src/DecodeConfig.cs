@@ -21,8 +21,8 @@ namespace GARTARO.ImageSdk
       {
          mFlags = new CInterface.CFunctions.CsC_DecodingFlags();
       }
-      public BlackClamp BlackClamp { get { return (mFlags.BlackClamp == 1) == true ? BlackClamp.On : BlackClamp.Off; } }
-      public DigitalOffset DigitalOffset { get { return (mFlags.DigitalOffset == 1) == true ? DigitalOffset.Subtract : DigitalOffset.Keep; } }
+      public BlackClamp BlackClamp { get { return mFlags.BlackClamp == CInterface.CFunctions.kTrue ? BlackClamp.On : BlackClamp.Off; } }
+      public DigitalOffset DigitalOffset { get { return mFlags.DigitalOffset == CInterface.CFunctions.kTrue ? DigitalOffset.Subtract : DigitalOffset.Keep; } }
       public DualExposureOutput dualExposureMode { get { return (DualExposureOutput)mFlags.dualExposureMode; } }
       public DecodeConfig SetDualExposureOutput(DualExposureOutput mode)
       {
@@ -37,8 +37,8 @@ namespace GARTARO.ImageSdk
          {
             throw new Exception("Black subtract can only be enabled on calibrated data (i.e. BlackClamp = true).");
          }
-         mFlags.BlackClamp = (clamp == BlackClamp.On) ? (byte)1 : (byte)0;
-         mFlags.DigitalOffset = (digitalOffset == DigitalOffset.Subtract) ? (byte)1 : (byte)0;
+         mFlags.BlackClamp = (clamp == BlackClamp.On) ? CInterface.CFunctions.kTrue : CInterface.CFunctions.kFalse;
+         mFlags.DigitalOffset = (digitalOffset == DigitalOffset.Subtract) ? CInterface.CFunctions.kTrue : CInterface.CFunctions.kFalse;
          return new DecodeConfig(this, mFlags);
       }
       public virtual SensorBayerOutput ApplyTo(RawImage image, Func<UInt32, byte[]> allocFunction = null)

@@ -102,14 +102,14 @@ namespace GARTARO.ImageSdk
          // Native flags are 1 for true; any other value reads as false.
          return new GpsDateTimeComponents()
          {
-            HasDate = raw.HasDate == 1,
+            HasDate = raw.HasDate == CInterface.CFunctions.kTrue,
             Year = raw.Year,
             Month = raw.Month,
             Day = raw.Day,
             Hours = raw.Hours,
             Minutes = raw.Minutes,
             Seconds = raw.Seconds,
-            IsGpsTime = raw.IsGpsTime == 1
+            IsGpsTime = raw.IsGpsTime == CInterface.CFunctions.kTrue
          };
       }
    }

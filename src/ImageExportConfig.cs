@@ -43,12 +43,12 @@ namespace GARTARO.ImageSdk
         /// </summary>
         internal bool Revert(CsC_ImageExportCommonConfig cfg)
         {
-            includeExif = cfg.includeExif == 0 ? false : true;
-            includeGps = cfg.includeGps == 0 ? false : true;
-            includeXmp = cfg.includeXmp == 0 ? false : true;
-            includeIptc = cfg.includeIptc == 0 ? false : true;
-            generateNewPreview = cfg.generateNewPreview == 0 ? false : true;
-            includePreview = cfg.includePreview == 0 ? false : true;
+            includeExif = cfg.includeExif != kFalse;
+            includeGps = cfg.includeGps != kFalse;
+            includeXmp = cfg.includeXmp != kFalse;
+            includeIptc = cfg.includeIptc != kFalse;
+            generateNewPreview = cfg.generateNewPreview != kFalse;
+            includePreview = cfg.includePreview != kFalse;
 
             switch (cfg.includeDistortionParameters)
             {
@@ -61,7 +61,7 @@ namespace GARTARO.ImageSdk
                     break;
             }
 
-            includeMetricCalibration = cfg.includeMetricCalibration == 0 ? false : true;
+            includeMetricCalibration = cfg.includeMetricCalibration != kFalse;
 
             outputBitDepth = (BitDepth)(int)cfg.outputBitDepth;
 
@@ -108,12 +108,12 @@ namespace GARTARO.ImageSdk
 
             var result = new CsC_ImageExportCommonConfig();
 
-            result.includeExif = this.includeExif == false ? (byte)0 : (byte)1;
-            result.includeGps = this.includeGps == false ? (byte)0 : (byte)1;
-            result.includeXmp = this.includeXmp == false ? (byte)0 : (byte)1;
-            result.includeIptc = this.includeIptc == false ? (byte)0 : (byte)1;
-            result.generateNewPreview = this.generateNewPreview == false ? (byte)0 : (byte)1;
-            result.includePreview = this.includePreview == false ? (byte)0 : (byte)1;
+            result.includeExif = this.includeExif ? kTrue : kFalse;
+            result.includeGps = this.includeGps ? kTrue : kFalse;
+            result.includeXmp = this.includeXmp ? kTrue : kFalse;
+            result.includeIptc = this.includeIptc ? kTrue : kFalse;
+            result.generateNewPreview = this.generateNewPreview ? kTrue : kFalse;
+            result.includePreview = this.includePreview ? kTrue : kFalse;
 
             switch (this.includeDistortionParameters)
             {
@@ -125,7 +125,7 @@ namespace GARTARO.ImageSdk
                     break;
             }
 
-            result.includeMetricCalibration = this.includeMetricCalibration == false ? (byte)0 : (byte)1;
+            result.includeMetricCalibration = this.includeMetricCalibration ? kTrue : kFalse;
             result.outputBitDepth = (uint)this.outputBitDepth;
             result.overWriteOutputFocalLength = this.overWriteOutputFocalLength;
             result.rotateBitmapImage = (int)this.rotateBitmapImage;
@@ -215,7 +215,7 @@ namespace GARTARO.ImageSdk
             var result = new CsC_TiffConfig();
             result.commonConfig = commonConfig.convert(out garbageHandler);
             result.writeMetaDataForMultiHeadImage =
-                writeMetaDataForMultiHeadImage == false ? (byte)0 : (byte)1;
+                writeMetaDataForMultiHeadImage ? kTrue : kFalse;
             result.compression = (CsC_TiffCompressionScheme)this.compression;
 
             // Mapped one by one rather than cast, so any unlisted value becomes noTiling.

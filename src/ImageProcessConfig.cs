@@ -55,11 +55,11 @@ namespace GARTARO.ImageSdk
             get
             {
                 // Only the byte value 1 reads as true; any other nonzero value reads as false.
-                return this.mFlags.outputSharpnessHeatMap == 1;
+                return this.mFlags.outputSharpnessHeatMap == kTrue;
             }
             set
             {
-                this.mFlags.outputSharpnessHeatMap = value ? (Byte)1 : (Byte)0;
+                this.mFlags.outputSharpnessHeatMap = value ? kTrue : kFalse;
             }
         }
 

@@ -129,7 +129,7 @@ namespace GARTARO.ImageSdk
             // block named by mNativeReference0. That block must be freed on every path.
             using (CFunctions.CsC_Allocator allocator = new CFunctions.CsC_Allocator())
             {
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = CFunctions.kTrue;
                 error = (CFunctions.CsC_MetaObject_GetString(this.mMetaHandle, allocator) != 0);
                 if (error)
                 {
@@ -160,7 +160,7 @@ namespace GARTARO.ImageSdk
         {
             using (CFunctions.CsC_Allocator allocator = new CFunctions.CsC_Allocator())
             {
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = CFunctions.kTrue;
                 error = (CFunctions.CsC_MetaObject_GetUBytes(this.mMetaHandle, allocator) != 0);
                 if (error)
                 {
@@ -178,7 +178,7 @@ namespace GARTARO.ImageSdk
         {
             using (CFunctions.CsC_Allocator allocator = new CFunctions.CsC_Allocator())
             {
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = CFunctions.kTrue;
                 error = (CFunctions.CsC_MetaObject_GetUWords(this.mMetaHandle, allocator) != 0);
                 if (error)
                 {
@@ -196,7 +196,7 @@ namespace GARTARO.ImageSdk
         {
             using (CFunctions.CsC_Allocator allocator = new CFunctions.CsC_Allocator())
             {
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = CFunctions.kTrue;
                 error = (CFunctions.CsC_MetaObject_GetULongs(this.mMetaHandle, allocator) != 0);
                 if (error)
                 {
@@ -214,7 +214,7 @@ namespace GARTARO.ImageSdk
         {
             using (CFunctions.CsC_Allocator allocator = new CFunctions.CsC_Allocator())
             {
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = CFunctions.kTrue;
                 error = (CFunctions.CsC_MetaObject_GetSBytes(this.mMetaHandle, allocator) != 0);
                 if (error)
                 {
@@ -232,7 +232,7 @@ namespace GARTARO.ImageSdk
         {
             using (CFunctions.CsC_Allocator allocator = new CFunctions.CsC_Allocator())
             {
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = CFunctions.kTrue;
                 error = (CFunctions.CsC_MetaObject_GetSWords(this.mMetaHandle, allocator) != 0);
                 if (error)
                 {
@@ -250,7 +250,7 @@ namespace GARTARO.ImageSdk
         {
             using (CFunctions.CsC_Allocator allocator = new CFunctions.CsC_Allocator())
             {
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = CFunctions.kTrue;
                 error = (CFunctions.CsC_MetaObject_GetSLongs(this.mMetaHandle, allocator) != 0);
                 if (error)
                 {
@@ -268,7 +268,7 @@ namespace GARTARO.ImageSdk
         {
             using (CFunctions.CsC_Allocator allocator = new CFunctions.CsC_Allocator())
             {
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = CFunctions.kTrue;
                 error = (CFunctions.CsC_MetaObject_GetFloats(this.mMetaHandle, allocator) != 0);
                 if (error)
                 {
@@ -286,7 +286,7 @@ namespace GARTARO.ImageSdk
         {
             using (CFunctions.CsC_Allocator allocator = new CFunctions.CsC_Allocator())
             {
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = CFunctions.kTrue;
                 error = (CFunctions.CsC_MetaObject_GetDoubles(this.mMetaHandle, allocator) != 0);
                 if (error)
                 {
@@ -403,7 +403,7 @@ namespace GARTARO.ImageSdk
         {
             using (CFunctions.CsC_Allocator allocator = new CFunctions.CsC_Allocator())
             {
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = CFunctions.kTrue;
                 bool error = CFunctions.CsC_Meta_MetaDataIterator_GetName(mMetaHandle, allocator) != 0;
                 if (error)
                 {
@@ -501,7 +501,7 @@ namespace GARTARO.ImageSdk
         {
             using (CFunctions.CsC_Allocator allocator = new CFunctions.CsC_Allocator())
             {
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = CFunctions.kTrue;
                 bool error = CFunctions.CsC_Meta_MetaListIterator_GetName(mMetaHandle, allocator) != 0;
                 if (error)
                 {

@@ -177,7 +177,7 @@ namespace GARTARO.ImageSdk
 				// With 1, the results come back as unmanaged blocks in mNativeReference0/1 instead
 				// of buffers from allocFunction. That is why allocFunction and the mask are
 				// rejected above.
-				allocator.mUsesNativeMemory = useNativeMemory ? (byte) 1 : (byte) 0;
+				allocator.mUsesNativeMemory = useNativeMemory ? kTrue : kFalse;
 				CsC_BitmapImageRep bitmapRep = new CsC_BitmapImageRep();
 				CsC_BitmapImageRep maskRep = null;
 				if (computeMask)
@@ -193,8 +193,8 @@ namespace GARTARO.ImageSdk
 				// step runs twice. Black subtraction is requested only if the buffer was not
 				// black-subtracted, and clamping only if it was not clamp-calibrated. This writes
 				// into the caller's config, which keeps the values after the call.
-				config.mFlags.doRawBlackSubtract = (byte)(bayerBuffer.bBlackSubtracted ? 0 : 1);
-				config.mFlags.doBlackClamp		 = (byte)(bayerBuffer.bBlackClampCalibrated ? 0 : 1);
+				config.mFlags.doRawBlackSubtract = bayerBuffer.bBlackSubtracted ? kFalse : kTrue;
+				config.mFlags.doBlackClamp		 = bayerBuffer.bBlackClampCalibrated ? kFalse : kTrue;
 
 
 				try
@@ -212,7 +212,7 @@ namespace GARTARO.ImageSdk
 				{
 					// On failure only the first native block is freed here. Managed buffers from
 					// allocFunction are left to the GC.
-					if (allocator.mUsesNativeMemory == (byte)1 && allocator.mNativeReference0 != IntPtr.Zero)
+					if (allocator.mUsesNativeMemory == kTrue && allocator.mNativeReference0 != IntPtr.Zero)
 					{
 						CFunctions.CsC_FreeNativeMemory(allocator.mNativeReference0);
 					}
@@ -360,7 +360,7 @@ namespace GARTARO.ImageSdk
                 // With 1, the results come back as unmanaged blocks in mNativeReference0/1 instead
                 // of buffers from allocFunction. That is why allocFunction and the mask are
                 // rejected above.
-                allocator.mUsesNativeMemory = useNativeMemory ? (byte) 1 : (byte) 0;
+                allocator.mUsesNativeMemory = useNativeMemory ? kTrue : kFalse;
                 CsC_BitmapImageRep bitmapRep = new CsC_BitmapImageRep();
 				CsC_BitmapImageRep maskRep = null;
 				if (computeMask)
@@ -376,8 +376,8 @@ namespace GARTARO.ImageSdk
 				decodeConfig.BlackLeveling(BlackClamp.On, DigitalOffset.Keep);
 
 				// This writes into the caller's config, which keeps the values after the call.
-				config.mFlags.doRawBlackSubtract = 1;
-				config.mFlags.doBlackClamp = 0;
+				config.mFlags.doRawBlackSubtract = kTrue;
+				config.mFlags.doBlackClamp = kFalse;
 
 
 				try
@@ -394,7 +394,7 @@ namespace GARTARO.ImageSdk
 				{
 					// On failure only the first native block is freed here. Managed buffers from
 					// allocFunction are left to the GC.
-					if (allocator.mUsesNativeMemory == (byte)1 && allocator.mNativeReference0 != IntPtr.Zero)
+					if (allocator.mUsesNativeMemory == kTrue && allocator.mNativeReference0 != IntPtr.Zero)
 					{
 						CFunctions.CsC_FreeNativeMemory(allocator.mNativeReference0);
 					}
@@ -473,7 +473,7 @@ namespace GARTARO.ImageSdk
             using (CsC_Allocator allocator = new CsC_Allocator(allocFunction))
             {
                 // The heat map, when produced, always lives in managed memory.
-                allocator.mUsesNativeMemory = 0;
+                allocator.mUsesNativeMemory = kFalse;
                 // A null rep is passed when no heat map is requested.
                 CsC_BitmapImageRep sharpnessHeatMap = null;
                 if (sparams.outputSharpnessHeatMap)
@@ -840,7 +840,7 @@ namespace GARTARO.ImageSdk
             using (CsC_Allocator allocator = new CsC_Allocator(null))
             {
                 // We explicitly want to access the native memory
-                allocator.mUsesNativeMemory = 1;
+                allocator.mUsesNativeMemory = kTrue;
 
                 // If the call fails, the callback frees the native block before the exception is
                 // raised.

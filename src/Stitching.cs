@@ -146,7 +146,7 @@ namespace GARTARO.ImageSdk
 						// Marks the allocator as using native memory before the call. The result
 						// buffer is later released with CsC_FreeNativeMemory, either on failure or
 						// when its NativeMemoryRef is released.
-						alloc.mUsesNativeMemory = 1;
+						alloc.mUsesNativeMemory = CFunctions.kTrue;
 
 						try
 						{
@@ -252,7 +252,7 @@ namespace GARTARO.ImageSdk
 					{
 						IntPtr rightInPtr = rightPtr.Ptr;
 
-						alloc.mUsesNativeMemory = 1;
+						alloc.mUsesNativeMemory = CFunctions.kTrue;
 
 						try
 						{
@@ -354,7 +354,7 @@ namespace GARTARO.ImageSdk
 					{
 						IntPtr rightInPtr = rightPtr.Ptr;
 
-						alloc.mUsesNativeMemory = 1;
+						alloc.mUsesNativeMemory = CFunctions.kTrue;
 
 						try
 						{
