@@ -53,7 +53,7 @@ namespace GARTARO.ImageSdk
             // bytes per pixel, a stride of 600 and a ByteSize of 30000.
             mImageRep.ByteSize = (long)width * height * mImageRep.BitsPerSample / 8 * mImageRep.SamplesPerPixel;
             mImageRep.Stride = width * mImageRep.BitsPerSample / 8 * mImageRep.SamplesPerPixel;
-            mImageRep.ColorSpace = 1;
+            mImageRep.ColorSpace = (uint)ColorSpace.sRGB;
             Data = new byte[mImageRep.ByteSize];
         }
 

@@ -52,8 +52,8 @@ public class ConvertConfig
     public ConvertConfig()
     {
         mFlags = new CsC_ConvertingFlags();
-        mFlags.outputFormat = BitmapFormat.CreateBitmapFormatFromCode(1);
-        mFlags.outputColorSpace = 1;
+        mFlags.outputFormat = BitmapFormat.CreateBitmapFormatFromCode(BitmapFormat.Rgb24);
+        mFlags.outputColorSpace = (int)ColorSpace.sRGB;
 
 
         // we are either going to let all the flags default to 0 (in which cases they will inherit their values

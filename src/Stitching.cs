@@ -110,7 +110,7 @@ namespace GARTARO.ImageSdk
 					ByteSize = (uint)leftBitmap.ByteSize,
 					BitsPerSample = leftBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 					SamplesPerPixel = 3,
-					ColorSpace = 1
+					ColorSpace = (uint)ColorSpace.sRGB
 				};
 
 			CFunctions.CsC_BitmapImageRep rightRep = new CFunctions.CsC_BitmapImageRep()
@@ -121,7 +121,7 @@ namespace GARTARO.ImageSdk
 					ByteSize = (uint)rightBitmap.ByteSize,
 					BitsPerSample = rightBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 					SamplesPerPixel = 3,
-					ColorSpace = 1
+					ColorSpace = (uint)ColorSpace.sRGB
 				};
 
 			// Starts empty. It goes to the native call and then to HugeBitmapImage as the
@@ -225,7 +225,7 @@ namespace GARTARO.ImageSdk
 				ByteSize = (uint)leftBitmap.ByteSize,
 				BitsPerSample = leftBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 				SamplesPerPixel = 3,
-				ColorSpace = 1
+				ColorSpace = (uint)ColorSpace.sRGB
 			};
 
 			CFunctions.CsC_BitmapImageRep rightRep = new CFunctions.CsC_BitmapImageRep()
@@ -236,7 +236,7 @@ namespace GARTARO.ImageSdk
 				ByteSize = (uint)rightBitmap.ByteSize,
 				BitsPerSample = rightBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 				SamplesPerPixel = 3,
-				ColorSpace = 1
+				ColorSpace = (uint)ColorSpace.sRGB
 			};
 
 			CFunctions.CsC_BitmapImageRep resRep = new CFunctions.CsC_BitmapImageRep();
@@ -327,7 +327,7 @@ namespace GARTARO.ImageSdk
 				ByteSize = (uint)leftBitmap.ByteSize,
 				BitsPerSample = leftBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 				SamplesPerPixel = 3,
-				ColorSpace = 1
+				ColorSpace = (uint)ColorSpace.sRGB
 			};
 
 			CFunctions.CsC_BitmapImageRep rightRep = new CFunctions.CsC_BitmapImageRep()
@@ -338,7 +338,7 @@ namespace GARTARO.ImageSdk
 				ByteSize = (uint)rightBitmap.ByteSize,
 				BitsPerSample = rightBitmap.Format == BitmapFormat.Rgb24 ? (ushort)8 : (ushort)16,
 				SamplesPerPixel = 3,
-				ColorSpace = 1
+				ColorSpace = (uint)ColorSpace.sRGB
 			};
 
 			CFunctions.CsC_BitmapImageRep resRep = new CFunctions.CsC_BitmapImageRep();

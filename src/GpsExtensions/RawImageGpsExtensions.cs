@@ -217,7 +217,7 @@ namespace GARTARO.ImageSdk.GpsExtensions
 
 			// Only "T" maps to TrueNorth. Any other matched text, including an empty element,
 			// gives Undefined.
-			return (YawReference)(yawRefMatch.Groups[1].Value == "T" ? 1 : 0);
+			return yawRefMatch.Groups[1].Value == "T" ? YawReference.TrueNorth : YawReference.Undefined;
 		}
 
 		#region Private
