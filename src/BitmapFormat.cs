@@ -65,7 +65,7 @@ namespace GARTARO.ImageSdk
 
         public BitmapFormat()
         {
-            mRep = CreateBitmapFormatFromCode((int)Unknown);
+            mRep = CreateBitmapFormatFromCode(Unknown);
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace GARTARO.ImageSdk
         /// </summary>
         public BitmapFormat(GeneratedC.BitDepth bitDepth, PixelLayout pixelLayout, params PixelComponent[] pixelComponents)
         {
-            mRep = CreateBitmapFormatRep((int)Customized, bitDepth, pixelLayout, true, pixelComponents);
+            mRep = CreateBitmapFormatRep(Customized, bitDepth, pixelLayout, true, pixelComponents);
         }
 
         /// <summary>

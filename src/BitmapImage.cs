@@ -83,8 +83,8 @@ namespace GARTARO.ImageSdk
         }
 
         public BitmapFormat Format { get { return new BitmapFormat(mImageRep.Format); } }
-        public virtual int Width { get { return (int)mImageRep.Width; } }
-        public virtual int Height { get { return (int)mImageRep.Height; } }
+        public virtual int Width { get { return mImageRep.Width; } }
+        public virtual int Height { get { return mImageRep.Height; } }
         public virtual int BitsPerSample { get { return mImageRep.BitsPerSample; } }
         public virtual int SamplesPerPixel { get { return mImageRep.SamplesPerPixel; } }
         public virtual Rect SourceCrop { get { return Rect.FromCsC(mImageRep.SourceCrop); } }
@@ -104,7 +104,7 @@ namespace GARTARO.ImageSdk
                     return mImageRep.Stride;
                 }
 
-                return (int)this.Width * mImageRep.SamplesPerPixel * (mImageRep.BitsPerSample / 8);
+                return this.Width * mImageRep.SamplesPerPixel * (mImageRep.BitsPerSample / 8);
             }
         }
 

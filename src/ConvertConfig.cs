@@ -730,8 +730,8 @@ public class ConvertConfig
 
     public float WhiteBalanceTint
     {
-        get { return (float)mFlags.whiteBalanceTint; }
-        set { mFlags.whiteBalanceTint = (float)value; }
+        get { return mFlags.whiteBalanceTint; }
+        set { mFlags.whiteBalanceTint = value; }
     }
 
     public Clarity Clarity

@@ -38,11 +38,11 @@ namespace GARTARO.ImageSdk
       /// <summary>
       /// GPS latitude in decimal degrees
       /// </summary>
-      public double LatitudeAsDecimal { get { return LatitudeSign * (LatitudeDegrees + (LatitudeMinutes / (float)60.0)); } }
+      public double LatitudeAsDecimal { get { return LatitudeSign * (LatitudeDegrees + (LatitudeMinutes / 60.0)); } }
       /// <summary>
       /// GPS longitude in decimal degrees
       /// </summary>
-      public double LongitudeAsDecimal { get { return LongitudeSign * (LongitudeDegrees + (LongitudeMinutes / (float)60.0)); } }
+      public double LongitudeAsDecimal { get { return LongitudeSign * (LongitudeDegrees + (LongitudeMinutes / 60.0)); } }
       /// <summary>
       /// GPS Altitude in meters
       /// </summary>

@@ -270,7 +270,7 @@ namespace GARTARO.ImageSdk
         {
             get
             {
-                return (int)mImageRep.Width;
+                return mImageRep.Width;
             }
         }
 
@@ -282,7 +282,7 @@ namespace GARTARO.ImageSdk
         {
             get
             {
-                return (int)mImageRep.Height;
+                return mImageRep.Height;
             }
         }
 
@@ -293,7 +293,7 @@ namespace GARTARO.ImageSdk
         {
             get
             {
-                return (int)this.Width * mImageRep.SamplesPerPixel * (mImageRep.BitsPerSample / 8);
+                return this.Width * mImageRep.SamplesPerPixel * (mImageRep.BitsPerSample / 8);
             }
         }
 

@@ -63,7 +63,7 @@ namespace GARTARO.ImageSdk
 
             includeMetricCalibration = cfg.includeMetricCalibration != kFalse;
 
-            outputBitDepth = (BitDepth)(int)cfg.outputBitDepth;
+            outputBitDepth = (BitDepth)cfg.outputBitDepth;
 
             overWriteOutputFocalLength = cfg.overWriteOutputFocalLength;
 
