@@ -66,14 +66,14 @@ namespace GARTARO.ImageSdk
             {
                 ushort[] tmpData = new ushort[mImageRep.ByteSize / 2];
                 System.Buffer.BlockCopy(Data, 0, tmpData, 0, tmpData.Length * 2);
-                int ptr = Stride / 2;
+                int rowPitch = Stride / 2;
                 for (uint y = 0; y < Height; y++)
                 {
                     for (uint x = 0; x < Width; x++)
                     {
                         for (uint c = 0; c < mImageRep.SamplesPerPixel;c++)
                         {
-                            uint index = (y) * (uint)ptr + x * mImageRep.SamplesPerPixel + c;
+                            uint index = (y) * (uint)rowPitch + x * mImageRep.SamplesPerPixel + c;
                             System.Console.Write(tmpData[index] + ", ");
                         }
                     }

@@ -1920,8 +1920,8 @@ public class ConvertConfig
 
                         // Each short is read back as one UTF-16 code unit. A null array gives an
                         // empty string.
-                        char astrchar = (char)mFlags.gainMaskFileName[i];
-                        filePath += astrchar.ToString();
+                        char pathChar = (char)mFlags.gainMaskFileName[i];
+                        filePath += pathChar.ToString();
                     }
                 }
             }
@@ -1985,8 +1985,8 @@ public class ConvertConfig
                     for (int i = 0; i < mFlags.offsetMaskFileName.Length; i++)
                     {
 
-                        char astrchar = (char)mFlags.offsetMaskFileName[i];
-                        filePath += astrchar.ToString();
+                        char pathChar = (char)mFlags.offsetMaskFileName[i];
+                        filePath += pathChar.ToString();
                     }
                 }
             }
@@ -2017,8 +2017,8 @@ public class ConvertConfig
                     for (int i = 0; i < mFlags.filmCurveFileName.Length; i++)
                     {
 
-                        char astrchar = (char)mFlags.filmCurveFileName[i];
-                        filePath += astrchar.ToString();
+                        char pathChar = (char)mFlags.filmCurveFileName[i];
+                        filePath += pathChar.ToString();
                     }
                 }
             }
@@ -2048,8 +2048,8 @@ public class ConvertConfig
                     for (int i = 0; i < mFlags.iccProfileFileName.Length; i++)
                     {
 
-                        char astrchar = (char)mFlags.iccProfileFileName[i];
-                        filePath += astrchar.ToString();
+                        char pathChar = (char)mFlags.iccProfileFileName[i];
+                        filePath += pathChar.ToString();
                     }
                 }
             }

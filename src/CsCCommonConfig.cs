@@ -104,16 +104,16 @@ namespace GARTARO.ImageSdk
                 case CsC_GeoTiffValueType.CsC_GeoTiffValueTypeShort:
                     // field.count is an element count, not a byte count, so the buffer holds count
                     // shorts read from field.data.
-                    short[] intValues = new short[field.count];
-                    Marshal.Copy(field.data, intValues, 0, field.count);
+                    short[] shortValues = new short[field.count];
+                    Marshal.Copy(field.data, shortValues, 0, field.count);
                     shortArrayValue = new List<ushort>();
                     for (UInt32 i = 0; i < field.count; i = i + 1)
                     {
                         ushort actualValue = 0;
                         // Marshal.Copy only accepts a signed short array, so negative values are
                         // mapped back to their unsigned bit pattern: -1 becomes 65535.
-                        if (intValues[i] < 0) actualValue = (ushort)(intValues[i] + 65536);
-                        else actualValue = (ushort)intValues[i];
+                        if (shortValues[i] < 0) actualValue = (ushort)(shortValues[i] + 65536);
+                        else actualValue = (ushort)shortValues[i];
                         shortArrayValue.Add(actualValue);
                     }
                     break;

@@ -51,10 +51,10 @@ namespace GARTARO.ImageSdk
          // Whole seconds are truncated; the fraction becomes milliseconds, e.g. 12.3456 gives 12 s
          // and 345 ms.
          int sec = (int)Seconds;
-         int nanos = (int)((Seconds - sec) * 1000);
+         int millis = (int)((Seconds - sec) * 1000);
          // Hours and minutes past their normal range are carried over by TimeSpan rather than
          // rejected.
-         return new TimeSpan(0, Hours, Minutes, sec, nanos);
+         return new TimeSpan(0, Hours, Minutes, sec, millis);
       }
 
       /// <summary>
@@ -71,11 +71,11 @@ namespace GARTARO.ImageSdk
          }
 
          int sec = (int)Seconds;
-         int nanos = (int)((Seconds - sec) * 1000);
+         int millis = (int)((Seconds - sec) * 1000);
 
          // Always marked UTC, even when IsGpsTime is true; the values are not shifted. DateTime
          // throws on an invalid date such as month 0.
-         return new DateTime((int)Year, (int)Month, (int)Day, Hours, Minutes, sec, nanos, DateTimeKind.Utc);
+         return new DateTime((int)Year, (int)Month, (int)Day, Hours, Minutes, sec, millis, DateTimeKind.Utc);
       }
       /// <summary>
       /// Return the date and time as a short string, with colon separated components.

@@ -29,20 +29,20 @@ namespace GARTARO.ImageSdk
         // meta data base has sole ownership of the data. It is released when freeing the structure
         public MetaObject()
         {
-            CFunctions.MetaDataHandle newmMetaHandle = new CFunctions.MetaDataHandle();
+            CFunctions.MetaDataHandle newMetaHandle = new CFunctions.MetaDataHandle();
             try
             {
-                Sdk.ThrowIfError(CFunctions.CsC_Meta_CreateMetaObject(newmMetaHandle));
+                Sdk.ThrowIfError(CFunctions.CsC_Meta_CreateMetaObject(newMetaHandle));
             }
             catch (Exception e)
             {
                 throw e;
             }
-            CheckBoundary(newmMetaHandle.boundaryCheck);
+            CheckBoundary(newMetaHandle.boundaryCheck);
             // The handle is stored only after both the create call and the boundary check pass. A
             // failed construction therefore leaves mMetaHandle null, and the finalizer's Dispose
             // has nothing to clear.
-            mMetaHandle = newmMetaHandle;
+            mMetaHandle = newMetaHandle;
         }
 
 
@@ -385,8 +385,8 @@ namespace GARTARO.ImageSdk
         {
             // The handle is left unfilled here, with no boundary check. It becomes usable only
             // once a native create call such as CsC_Meta_CreateMetaDataIterator fills it.
-            CFunctions.MetaDataHandle newmMetaHandle = new CFunctions.MetaDataHandle();
-            mMetaHandle = newmMetaHandle;
+            CFunctions.MetaDataHandle newMetaHandle = new CFunctions.MetaDataHandle();
+            mMetaHandle = newMetaHandle;
         }
 
         public void Begin()
@@ -483,8 +483,8 @@ namespace GARTARO.ImageSdk
         // meta data base has sole ownership of the data. It is released when freeing the structure
         public MetaListIterator()
         {
-            CFunctions.MetaDataHandle newmMetaHandle = new CFunctions.MetaDataHandle();
-            mMetaHandle = newmMetaHandle;
+            CFunctions.MetaDataHandle newMetaHandle = new CFunctions.MetaDataHandle();
+            mMetaHandle = newMetaHandle;
         }
 
         public void Begin()
@@ -588,21 +588,21 @@ namespace GARTARO.ImageSdk
 
         public MetaDataBase(RawImage image)
         {
-            CFunctions.MetaDataHandle newmMetaHandle = new CFunctions.MetaDataHandle();
+            CFunctions.MetaDataHandle newMetaHandle = new CFunctions.MetaDataHandle();
             try
             {
                 // image must not be null, since its image handle is read before any native call.
-                Sdk.ThrowIfError(CFunctions.CsC_Meta_CreateMetaDataBase(newmMetaHandle, image.mImageHandle));
+                Sdk.ThrowIfError(CFunctions.CsC_Meta_CreateMetaDataBase(newMetaHandle, image.mImageHandle));
             }
             catch (Exception e)
             {
                 throw e;
             }
 
-            CheckBoundary(newmMetaHandle.boundaryCheck);
+            CheckBoundary(newMetaHandle.boundaryCheck);
             // As in MetaObject, the handle is stored only after the checks pass. The finalizer
             // therefore never releases a handle that failed creation.
-            mMetaHandle = newmMetaHandle;
+            mMetaHandle = newMetaHandle;
         }
 
         public MetaObject GetObject(String path)

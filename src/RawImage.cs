@@ -698,14 +698,14 @@ namespace GARTARO.ImageSdk
                 }
                 CheckBoundary(imgRep.boundaryCheck);
 
-                int xx;
-                int yy;
+                int offsetX;
+                int offsetY;
                 try
                 {
                     // The exposed offsets place the rendered area on the sensor canvas. For
                     // example, offsets (40, 24) with Width 100 and Height 80 give a rect covering
                     // x 40 to 140 and y 24 to 104.
-                    Sdk.ThrowIfError(CFunctions.CsC_GetExposedOffsets(mImageHandle, out xx, out yy));
+                    Sdk.ThrowIfError(CFunctions.CsC_GetExposedOffsets(mImageHandle, out offsetX, out offsetY));
                 }
                 catch (Exception ex)
                 {
@@ -714,8 +714,8 @@ namespace GARTARO.ImageSdk
 
                 Rect canvasToRenderedSensorArea = new Rect()
                 {
-                    X = xx,
-                    Y = yy,
+                    X = offsetX,
+                    Y = offsetY,
                     Width = this.Width,
                     Height = this.Height,
                 };
@@ -969,8 +969,8 @@ namespace GARTARO.ImageSdk
 
 		public int? GetGpsEventId()
 		{
-			int GpsEventID = 0;
-			int result = CFunctions.CsC_GetGpsEventId(mImageHandle, out GpsEventID);
+			int gpsEventId = 0;
+			int result = CFunctions.CsC_GetGpsEventId(mImageHandle, out gpsEventId);
 			// Result 20 is returned as null rather than thrown. Any other nonzero result throws.
 			if (result == 20)
 				return null;
@@ -984,7 +984,7 @@ namespace GARTARO.ImageSdk
 				{
 					throw e;
 				}
-				return GpsEventID;
+				return gpsEventId;
 			}
 		}
 
@@ -1253,7 +1253,7 @@ namespace GARTARO.ImageSdk
 		public bool WriteAsJp2(string filename, IBitmapImage bitmap, MetaDataBase db, Jp2Config config)
 		{
 			List<GCHandle> configGarbageList = new List<GCHandle>();
-			CsC_Jp2Config JpegConfigConvert = config.convert(out configGarbageList);
+			CsC_Jp2Config Jp2ConfigConvert = config.convert(out configGarbageList);
 
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
@@ -1265,7 +1265,7 @@ namespace GARTARO.ImageSdk
 			using (IIntPtrProvidable providable = bitmap.GetIntPtr())
             {
                 IntPtr dataAlias = providable.Ptr;
-                Sdk.ThrowIfError(CFunctions.CsC_Jp2Writer(filename, mImageHandle, bitmapRep, dataAlias, db.mMetaHandle, JpegConfigConvert));
+                Sdk.ThrowIfError(CFunctions.CsC_Jp2Writer(filename, mImageHandle, bitmapRep, dataAlias, db.mMetaHandle, Jp2ConfigConvert));
             }
             return true;
         }

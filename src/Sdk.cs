@@ -403,9 +403,9 @@ namespace GARTARO.ImageSdk
         /// <returns> Id of the current Cuda device.</returns>
         public static int GetCudaDevice()
         {
-            int numDevice;
-            ThrowIfError(CFunctions.CsC_GetCudaDevice(out numDevice));
-            return numDevice;
+            int deviceId;
+            ThrowIfError(CFunctions.CsC_GetCudaDevice(out deviceId));
+            return deviceId;
         }
 
 

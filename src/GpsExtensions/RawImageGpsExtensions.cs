@@ -31,17 +31,17 @@ namespace GARTARO.ImageSdk.GpsExtensions
 				return null;
 			}
 
-			(int wholeDegref, double remainingDegRef) = ExtractPositionMatches(latMatch);
+			(int wholeDegrees, double minutes) = ExtractPositionMatches(latMatch);
 
 			// Southern latitudes negate both parts before combining, so "48,30.0S" gives -48 -
 			// 30/60 = -48.5.
 			if (latMatch.Groups[3].Value == "S")
 			{
-				wholeDegref *= -1;
-				remainingDegRef *= -1;
+				wholeDegrees *= -1;
+				minutes *= -1;
 			}
 
-			return wholeDegref + remainingDegRef * 1.0 / 60.0;
+			return wholeDegrees + minutes * 1.0 / 60.0;
 		}
 
 		/// <summary>
@@ -62,16 +62,16 @@ namespace GARTARO.ImageSdk.GpsExtensions
 				return null;
 			}
 
-			(int wholeDegref, double remainingDegRef) = ExtractPositionMatches(longMatch);
+			(int wholeDegrees, double minutes) = ExtractPositionMatches(longMatch);
 
 			// West is negated the same way south is for latitude.
 			if (longMatch.Groups[3].Value == "W")
 			{
-				wholeDegref *= -1;
-				remainingDegRef *= -1;
+				wholeDegrees *= -1;
+				minutes *= -1;
 			}
 
-			return wholeDegref + remainingDegRef * 1.0 / 60.0;
+			return wholeDegrees + minutes * 1.0 / 60.0;
 		}
 
 		/// <summary>
@@ -272,11 +272,11 @@ namespace GARTARO.ImageSdk.GpsExtensions
 
 		private static (int, double) ExtractPositionMatches(Match match)
 		{
-			int wholeDegref = Convert.ToInt32(match.Groups[1].Value);
+			int wholeDegrees = Convert.ToInt32(match.Groups[1].Value);
 			// Minutes are parsed with the invariant culture, so the '.' the pattern requires is
 			// read as the decimal separator whatever the current culture.
-			double remainingDegref = Convert.ToDouble(match.Groups[2].Value, CultureInfo.InvariantCulture.NumberFormat);
-			return (wholeDegref, remainingDegref);
+			double minutes = Convert.ToDouble(match.Groups[2].Value, CultureInfo.InvariantCulture.NumberFormat);
+			return (wholeDegrees, minutes);
 		}
 
 		#endregion Private
