@@ -198,9 +198,8 @@ namespace GARTARO.ImageSdk
             if (!System.Enum.IsDefined(typeof(BitmapFormatTypeCode), code))
                 throw new System.Exception("Not supported bitmap format");
 
-                CsC_BitmapFormatRep rtn = new CsC_BitmapFormatRep();
-                CsC_CreateBitmapFormatWithCode(out rtn, code);
-                return rtn;
+            CsC_CreateBitmapFormatWithCode(out CsC_BitmapFormatRep rtn, code);
+            return rtn;
 
         }
     }

@@ -455,7 +455,7 @@ public class ConvertConfig
             mFlags.redCurve = new double[nvals];
             for (int i = 0; i < value.GetLength(0); i++)
             {
-                mFlags.redCurve[2*i] = CurveInOutRange.TrimmedValue(value[i].x); ;
+                mFlags.redCurve[2*i] = CurveInOutRange.TrimmedValue(value[i].x);
                 mFlags.redCurve[2 * i + 1] = CurveInOutRange.TrimmedValue(value[i].y);
             }
         }
@@ -577,7 +577,7 @@ public class ConvertConfig
             mFlags.greenCurve = new double[nvals];
             for (int i = 0; i < value.GetLength(0); i++)
             {
-                mFlags.greenCurve[2 * i] = CurveInOutRange.TrimmedValue(value[i].x); ;
+                mFlags.greenCurve[2 * i] = CurveInOutRange.TrimmedValue(value[i].x);
                 mFlags.greenCurve[2 * i + 1] = CurveInOutRange.TrimmedValue(value[i].y);
             }
         }
@@ -622,7 +622,7 @@ public class ConvertConfig
             mFlags.blueCurve = new double[nvals];
             for (int i = 0; i < value.GetLength(0); i++)
             {
-                mFlags.blueCurve[2 * i] = CurveInOutRange.TrimmedValue(value[i].x); ;
+                mFlags.blueCurve[2 * i] = CurveInOutRange.TrimmedValue(value[i].x);
                 mFlags.blueCurve[2 * i + 1] = CurveInOutRange.TrimmedValue(value[i].y);
             }
         }
@@ -654,7 +654,7 @@ public class ConvertConfig
             mFlags.lumaCurve = new double[nvals];
             for (int i = 0; i < value.GetLength(0); i++)
             {
-                mFlags.lumaCurve[2 * i] = CurveInOutRange.TrimmedValue(value[i].x); ;
+                mFlags.lumaCurve[2 * i] = CurveInOutRange.TrimmedValue(value[i].x);
                 mFlags.lumaCurve[2 * i + 1] = CurveInOutRange.TrimmedValue(value[i].y);
             }
         }
@@ -686,7 +686,7 @@ public class ConvertConfig
             mFlags.rgbCurve = new double[nvals];
             for (int i = 0; i < value.GetLength(0); i++)
             {
-                mFlags.rgbCurve[2 * i] = CurveInOutRange.TrimmedValue(value[i].x); ;
+                mFlags.rgbCurve[2 * i] = CurveInOutRange.TrimmedValue(value[i].x);
                 mFlags.rgbCurve[2 * i + 1] = CurveInOutRange.TrimmedValue(value[i].y);
             }
         }
@@ -870,7 +870,7 @@ public class ConvertConfig
 
          AerialDehazingBlendingFactor = blendingFactor;
 
-        return (this);
+        return this;
     }
 
     /// <summary>
@@ -885,8 +885,7 @@ public class ConvertConfig
         set
         {
             // The value is clamped to the range; no enabled flag is tied to adaptivity.
-            int newVal = AerialDehazingAdaptivityRange.TrimmedValue(value);
-            mFlags.aerialDehazingAdaptivity = newVal;
+            mFlags.aerialDehazingAdaptivity = AerialDehazingAdaptivityRange.TrimmedValue(value);
         }
     }
 
@@ -901,8 +900,7 @@ public class ConvertConfig
         get { return mFlags.aerialDehazingBlendingFactor; }
         set
         {
-            float newVal = AerialDehazingBlendingFactorRange.TrimmedValue(value);
-            mFlags.aerialDehazingBlendingFactor = newVal;
+            mFlags.aerialDehazingBlendingFactor = AerialDehazingBlendingFactorRange.TrimmedValue(value);
         }
     }
 
@@ -2146,9 +2144,7 @@ public class ConvertConfig
 
         Sdk.ThrowIfError(status, null);
         
-        string s = builder.ToString();
-
-        return s;
+        return builder.ToString();
     }
 
     /// <summary>

@@ -48,8 +48,7 @@ namespace GARTARO.ImageSdk
         /// </summary>
         internal static Rational FromCsC(CsC_Rational raw)
         {
-            Rational result = new Rational() { Numerator = raw.Numerator, Denumerator = raw.Denumerator };
-            return result;
+            return new Rational() { Numerator = raw.Numerator, Denumerator = raw.Denumerator };
         }
     }
 

@@ -49,7 +49,7 @@ namespace GARTARO.ImageSdk
       {
          // Defaults pass the only combination BlackLeveling demands when subtracting: clamp on,
          // offset subtracted.
-         return (new DecodeConfig().BlackLeveling(BlackClamp.On, DigitalOffset.Subtract));
+         return new DecodeConfig().BlackLeveling(BlackClamp.On, DigitalOffset.Subtract);
       }
    }
 }

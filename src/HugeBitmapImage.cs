@@ -13,14 +13,13 @@ namespace GARTARO.ImageSdk
 
         internal static Rect FromCsC(CInterface.CFunctions.Rect src)
         {
-            Rect rtn = new Rect()
+            return new Rect()
             {
                 X = src.x,
                 Y = src.y,
                 Width = (int)src.width,
                 Height = (int)src.height,
             };
-            return rtn;
         }
     }
 

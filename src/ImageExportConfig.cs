@@ -85,10 +85,9 @@ namespace GARTARO.ImageSdk
 
             for (int i = 0; i < cfg.geoTiffFieldCount; i++)
             {
-                CsC_GeoTiffField item = new CsC_GeoTiffField();
                 // The native list is a packed array, so entry i is found at i times the marshalled
                 // struct size.
-                item = (CsC_GeoTiffField)Marshal.PtrToStructure(
+                CsC_GeoTiffField item = (CsC_GeoTiffField)Marshal.PtrToStructure(
                     cfg.geoTiffFieldList + (i * geoTiffFieldSize),
                     typeof(CsC_GeoTiffField));
                 // The array element is updated in place, because indexing a struct array gives

@@ -145,8 +145,7 @@ namespace GARTARO.ImageSdk
                     () => CFunctions.CsC_FreeNativeMemory(allocator.mNativeReference0)))
                 {
                     // The native bytes are decoded as UTF-8.
-                    String result = Encoding.UTF8.GetString(nativeBuffer.ToArray());
-                    return result;
+                    return Encoding.UTF8.GetString(nativeBuffer.ToArray());
                 }
             }
         }
@@ -320,14 +319,14 @@ namespace GARTARO.ImageSdk
         /// The count passed is the element count, not the byte count. A null array throws
         /// NullReferenceException before the native call.
         /// </summary>
-        public bool SetUBytes(Byte[] values) { return CFunctions.CsC_MetaObject_SetUBytes(this.mMetaHandle, values, values.Length) != 0 ? false : true; }
-        public bool SetUWords(UInt16[] values) { return CFunctions.CsC_MetaObject_SetUWords(this.mMetaHandle, values, values.Length) != 0 ? false : true; }
-        public bool SetULongs(UInt32[] values) { return CFunctions.CsC_MetaObject_SetULongs(this.mMetaHandle, values, values.Length) != 0 ? false : true; }
-        public bool SetSBytes(SByte[] values) { return CFunctions.CsC_MetaObject_SetSBytes(this.mMetaHandle, values, values.Length) != 0 ? false : true; }
-        public bool SetSWords(Int16[] values) { return CFunctions.CsC_MetaObject_SetSWords(this.mMetaHandle, values, values.Length) != 0 ? false : true; }
-        public bool SetSLongs(Int32[] values) { return CFunctions.CsC_MetaObject_SetSLongs(this.mMetaHandle, values, values.Length) != 0 ? false : true; }
-        public bool SetFloats(float[] values) { return CFunctions.CsC_MetaObject_SetFloats(this.mMetaHandle, values, values.Length) != 0 ? false : true; }
-        public bool SetDoubles(Double[] values) { return CFunctions.CsC_MetaObject_SetDoubles(this.mMetaHandle, values, values.Length) != 0 ? false : true; }
+        public bool SetUBytes(Byte[] values) { return CFunctions.CsC_MetaObject_SetUBytes(this.mMetaHandle, values, values.Length) == 0; }
+        public bool SetUWords(UInt16[] values) { return CFunctions.CsC_MetaObject_SetUWords(this.mMetaHandle, values, values.Length) == 0; }
+        public bool SetULongs(UInt32[] values) { return CFunctions.CsC_MetaObject_SetULongs(this.mMetaHandle, values, values.Length) == 0; }
+        public bool SetSBytes(SByte[] values) { return CFunctions.CsC_MetaObject_SetSBytes(this.mMetaHandle, values, values.Length) == 0; }
+        public bool SetSWords(Int16[] values) { return CFunctions.CsC_MetaObject_SetSWords(this.mMetaHandle, values, values.Length) == 0; }
+        public bool SetSLongs(Int32[] values) { return CFunctions.CsC_MetaObject_SetSLongs(this.mMetaHandle, values, values.Length) == 0; }
+        public bool SetFloats(float[] values) { return CFunctions.CsC_MetaObject_SetFloats(this.mMetaHandle, values, values.Length) == 0; }
+        public bool SetDoubles(Double[] values) { return CFunctions.CsC_MetaObject_SetDoubles(this.mMetaHandle, values, values.Length) == 0; }
 
         /// <summary>
         /// The finalizer and Dispose take the same path, and the disposing flag changes nothing
@@ -385,8 +384,7 @@ namespace GARTARO.ImageSdk
         {
             // The handle is left unfilled here, with no boundary check. It becomes usable only
             // once a native create call such as CsC_Meta_CreateMetaDataIterator fills it.
-            CFunctions.MetaDataHandle newMetaHandle = new CFunctions.MetaDataHandle();
-            mMetaHandle = newMetaHandle;
+            mMetaHandle = new CFunctions.MetaDataHandle();
         }
 
         public void Begin()
@@ -413,8 +411,7 @@ namespace GARTARO.ImageSdk
                 using (NativeMemoryRef nativeBuffer = new NativeMemoryRef(allocator.mNativeMemSize0, allocator.mNativeReference0,
                     () => CFunctions.CsC_FreeNativeMemory(allocator.mNativeReference0)))
                 {
-                    String result = Encoding.UTF8.GetString(nativeBuffer.ToArray());
-                    return result;
+                    return Encoding.UTF8.GetString(nativeBuffer.ToArray());
                 }
             }
 
@@ -483,8 +480,7 @@ namespace GARTARO.ImageSdk
         // meta data base has sole ownership of the data. It is released when freeing the structure
         public MetaListIterator()
         {
-            CFunctions.MetaDataHandle newMetaHandle = new CFunctions.MetaDataHandle();
-            mMetaHandle = newMetaHandle;
+            mMetaHandle = new CFunctions.MetaDataHandle();
         }
 
         public void Begin()
@@ -511,8 +507,7 @@ namespace GARTARO.ImageSdk
                 using (NativeMemoryRef nativeBuffer = new NativeMemoryRef(allocator.mNativeMemSize0, allocator.mNativeReference0,
                     () => CFunctions.CsC_FreeNativeMemory(allocator.mNativeReference0)))
                 {
-                    String result = Encoding.UTF8.GetString(nativeBuffer.ToArray());
-                    return result;
+                    return Encoding.UTF8.GetString(nativeBuffer.ToArray());
                 }
             }
         }
@@ -527,7 +522,7 @@ namespace GARTARO.ImageSdk
             MetaListIterator newIterator = new MetaListIterator();
             // The returned iterator belongs to the caller. Its Dispose deletes its own native
             // iterator, separately from this one.
-            int result = CFunctions.CsC_Meta_CreateMetaListIterator(mMetaHandle, newIterator.mMetaHandle);
+            CFunctions.CsC_Meta_CreateMetaListIterator(mMetaHandle, newIterator.mMetaHandle);
             return newIterator;
         }
 
@@ -535,7 +530,7 @@ namespace GARTARO.ImageSdk
         {
             MetaDataIterator newIterator = new MetaDataIterator();
             // Same ownership as GetListIterator: the caller disposes the returned iterator.
-            int result = CFunctions.CsC_Meta_CreateMetaDataIterator(mMetaHandle, newIterator.mMetaHandle);
+            CFunctions.CsC_Meta_CreateMetaDataIterator(mMetaHandle, newIterator.mMetaHandle);
             return newIterator;
         }
 
@@ -608,7 +603,7 @@ namespace GARTARO.ImageSdk
         public MetaObject GetObject(String path)
         {
             MetaObject obj = new MetaObject();
-            int result = CFunctions.CsC_Meta_GetObject(mMetaHandle, obj.mMetaHandle, path);
+            CFunctions.CsC_Meta_GetObject(mMetaHandle, obj.mMetaHandle, path);
 
             return obj;
         }

@@ -280,10 +280,9 @@ namespace GARTARO.ImageSdk
         /// <returns>A BitmapImage created from an IIQ buffer.</returns>
         public IBitmapImage Convert(ConvertConfig config, Func<uint,byte[]> allocFunction = null, bool useNativeMemory = false)
 		{
-            bool waitForBusySDK = false;
             // The focal length written here is discarded.
             double dummyOut = 0.0; //this parameter is only used internally via ´ConvertRawImageToRGB´
-            return ConvertRawImageToRGB(config, false, ref dummyOut, allocFunction, useNativeMemory, waitForBusySDK).Item1;
+            return ConvertRawImageToRGB(config, false, ref dummyOut, allocFunction, useNativeMemory, waitForBusySDK: false).Item1;
         }
 
 
@@ -296,8 +295,7 @@ namespace GARTARO.ImageSdk
         /// <returns></returns>
         public IBitmapImage Convert(ConvertConfig config, ref double outputFocalLength, Func<uint, byte[]> allocFunction = null, bool useNativeMemory = false)
         {
-            bool waitForBusySDK = false;
-            return ConvertRawImageToRGB(config, false, ref outputFocalLength, allocFunction, useNativeMemory, waitForBusySDK).Item1;
+            return ConvertRawImageToRGB(config, false, ref outputFocalLength, allocFunction, useNativeMemory, waitForBusySDK: false).Item1;
         }
         /// <summary>
         /// Converts the RAW image to a RGB Image.
@@ -319,8 +317,7 @@ namespace GARTARO.ImageSdk
         /// <returns>A BitmapImage created from an IIQ buffer.</returns>
         public IBitmapImage Convert(ConvertConfig config, ref BitmapImage maskImage, ref double outputFocalLength, Func<uint, byte[]> allocFunction = null, bool useNativeMemory = false)
 		{
-			bool waitForBusySDK = false;
-			(IBitmapImage, IBitmapImage) returnValues = ConvertRawImageToRGB(config, true, ref outputFocalLength, allocFunction, useNativeMemory, waitForBusySDK);
+			(IBitmapImage, IBitmapImage) returnValues = ConvertRawImageToRGB(config, true, ref outputFocalLength, allocFunction, useNativeMemory, waitForBusySDK: false);
 			// computeMask is true here, so useNativeMemory must be false or ConvertRawImageToRGB
 			// throws. The mask is therefore a BitmapImage, and the cast succeeds whenever a mask
 			// was produced.
@@ -1090,10 +1087,9 @@ namespace GARTARO.ImageSdk
         /// <returns></returns>
         public bool WriteAsTiff(string filename, IBitmapImage bitmap, MetaDataBase db, TiffConfig config){
             
-            List<GCHandle> tiffConfigGarbageList = new List<GCHandle>(); //list of garbage handles freed upon return
             // convert pins managed parts of the config and records their handles in the list. They
             // must stay pinned until the native writer returns.
-            CsC_TiffConfig TiffConfigConvert = config.convert(out tiffConfigGarbageList);
+            CsC_TiffConfig TiffConfigConvert = config.convert(out List<GCHandle> tiffConfigGarbageList);
             CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
             using ScopedCleanup cleanup = new ScopedCleanup(()=>{
@@ -1120,10 +1116,9 @@ namespace GARTARO.ImageSdk
 		public bool WriteAsTiff(string filename, IBitmapImage bitmap, TiffConfig config)
 		{
 
-			List<GCHandle> tiffConfigGarbageList = new List<GCHandle>(); //list of garbage handles freed upon return
 			// convert pins managed parts of the config and records their handles in the list. They
 			// must stay pinned until the native writer returns.
-			CsC_TiffConfig TiffConfigConvert = config.convert(out tiffConfigGarbageList);
+			CsC_TiffConfig TiffConfigConvert = config.convert(out List<GCHandle> tiffConfigGarbageList);
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
 			using ScopedCleanup cleanup = new ScopedCleanup(() => {
@@ -1149,10 +1144,9 @@ namespace GARTARO.ImageSdk
 		/// <returns></returns>
 		public bool WriteAsJpeg(string filename, IBitmapImage bitmap, JpegConfig config)
 		{
-			List<GCHandle> configGarbageList = new List<GCHandle>(); //list of garbage handles freed upon return
 			// convert pins managed parts of the config and records their handles in the list. They
 			// must stay pinned until the native writer returns.
-			CsC_JpegConfig JpegConfigConvert = config.convert(out configGarbageList);
+			CsC_JpegConfig JpegConfigConvert = config.convert(out List<GCHandle> configGarbageList);
 
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 			
@@ -1163,12 +1157,9 @@ namespace GARTARO.ImageSdk
 			});
 			//by declaring below function using this, we ensure that the boh handle is kept alive with the GC until the unsafe PInvoke call has returned
 
-			IntPtr dataAlias;
-
             using (IIntPtrProvidable providable = bitmap.GetIntPtr())
             {
-                dataAlias = providable.Ptr;
-                Sdk.ThrowIfError(CFunctions.CsC_JpegWriter(filename, mImageHandle, bitmapRep, dataAlias, null, JpegConfigConvert));
+                Sdk.ThrowIfError(CFunctions.CsC_JpegWriter(filename, mImageHandle, bitmapRep, providable.Ptr, null, JpegConfigConvert));
             }
             return true;
         }
@@ -1183,8 +1174,7 @@ namespace GARTARO.ImageSdk
         /// <returns></returns>
         public bool WriteAsJpeg(string filename, IBitmapImage bitmap, MetaDataBase db, JpegConfig config)
         {
-            List<GCHandle> configGarbageList = new List<GCHandle>(); //list of garbage handles freed upon return
-            CsC_JpegConfig JpegConfigConvert = config.convert(out configGarbageList);
+            CsC_JpegConfig JpegConfigConvert = config.convert(out List<GCHandle> configGarbageList);
 
             CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
@@ -1196,11 +1186,9 @@ namespace GARTARO.ImageSdk
             //by declaring below function using this, we ensure that the boh handle is kept alive with the GC until the unsafe PInvoke call has returned
 
             int ret;
-            IntPtr dataAlias;
             using (IIntPtrProvidable providable = bitmap.GetIntPtr())
             {
-                dataAlias = providable.Ptr;
-                ret = CFunctions.CsC_JpegWriter(filename, mImageHandle, bitmapRep, dataAlias, db.mMetaHandle, JpegConfigConvert);
+                ret = CFunctions.CsC_JpegWriter(filename, mImageHandle, bitmapRep, providable.Ptr, db.mMetaHandle, JpegConfigConvert);
             }
             // The result is checked after the using block closes, so the bitmap's pointer is
             // released before any error is raised.
@@ -1217,10 +1205,9 @@ namespace GARTARO.ImageSdk
 		/// <returns></returns>
 		public bool WriteAsJp2(string filename, IBitmapImage bitmap, Jp2Config config)
 		{
-			List<GCHandle> configGarbageList = new List<GCHandle>(); //list of garbage handles freed upon return
 			// convert pins managed parts of the config and records their handles in the list. They
 			// must stay pinned until the native writer returns.
-			CsC_Jp2Config Jp2ConfigConvert = config.convert(out configGarbageList);
+			CsC_Jp2Config Jp2ConfigConvert = config.convert(out List<GCHandle> configGarbageList);
 
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 			
@@ -1231,13 +1218,9 @@ namespace GARTARO.ImageSdk
 			});
 			//by declaring below function using this, we ensure that the boh handle is kept alive with the GC until the unsafe PInvoke call has returned
 
-			IntPtr dataAlias;
-
             using (IIntPtrProvidable providable = bitmap.GetIntPtr())
             {
-                dataAlias = providable.Ptr;
-
-                Sdk.ThrowIfError(CFunctions.CsC_Jp2Writer(filename, mImageHandle, bitmapRep, dataAlias, null, Jp2ConfigConvert));
+                Sdk.ThrowIfError(CFunctions.CsC_Jp2Writer(filename, mImageHandle, bitmapRep, providable.Ptr, null, Jp2ConfigConvert));
             }
             return true;
         }
@@ -1252,8 +1235,7 @@ namespace GARTARO.ImageSdk
 		/// <returns></returns>
 		public bool WriteAsJp2(string filename, IBitmapImage bitmap, MetaDataBase db, Jp2Config config)
 		{
-			List<GCHandle> configGarbageList = new List<GCHandle>();
-			CsC_Jp2Config Jp2ConfigConvert = config.convert(out configGarbageList);
+			CsC_Jp2Config Jp2ConfigConvert = config.convert(out List<GCHandle> configGarbageList);
 
 			CsC_BitmapImageRep bitmapRep = IBitmapImage_To_CsC_BitmapImageRep(bitmap);
 
@@ -1264,8 +1246,7 @@ namespace GARTARO.ImageSdk
 			//by declaring below function using this, we ensure that the boh handle is kept alive with the GC until the unsafe PInvoke call has returned
 			using (IIntPtrProvidable providable = bitmap.GetIntPtr())
             {
-                IntPtr dataAlias = providable.Ptr;
-                Sdk.ThrowIfError(CFunctions.CsC_Jp2Writer(filename, mImageHandle, bitmapRep, dataAlias, db.mMetaHandle, Jp2ConfigConvert));
+                Sdk.ThrowIfError(CFunctions.CsC_Jp2Writer(filename, mImageHandle, bitmapRep, providable.Ptr, db.mMetaHandle, Jp2ConfigConvert));
             }
             return true;
         }
@@ -1314,8 +1295,7 @@ namespace GARTARO.ImageSdk
 
             using(IIntPtrProvidable providable = bitmap.GetIntPtr())
             {
-                IntPtr ptr = providable.Ptr;
-                Sdk.ThrowIfError(CFunctions.CsC_PgmWriter(filename, mImageHandle, bitmapRep, ptr));
+                Sdk.ThrowIfError(CFunctions.CsC_PgmWriter(filename, mImageHandle, bitmapRep, providable.Ptr));
             }
             return true;
         }

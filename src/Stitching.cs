@@ -41,7 +41,6 @@ namespace GARTARO.ImageSdk
 		/// </summary>
 		protected virtual void Dispose(bool disposing)
 		{
-			if (mStitcher != null) {} // resolves compiler warning
 			// Release runs the same way for disposing and finalizing, because the only resource
 			// held is the native handle. The handle is cleared afterwards so the field never keeps
 			// a deleted pointer.

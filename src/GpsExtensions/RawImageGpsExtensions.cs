@@ -41,7 +41,7 @@ namespace GARTARO.ImageSdk.GpsExtensions
 				minutes *= -1;
 			}
 
-			return wholeDegrees + minutes * 1.0 / 60.0;
+			return wholeDegrees + minutes / 60.0;
 		}
 
 		/// <summary>
@@ -71,7 +71,7 @@ namespace GARTARO.ImageSdk.GpsExtensions
 				minutes *= -1;
 			}
 
-			return wholeDegrees + minutes * 1.0 / 60.0;
+			return wholeDegrees + minutes / 60.0;
 		}
 
 		/// <summary>
