@@ -1,5 +1,4 @@
 using System;
-using CInterface = GARTARO.ImageSdk.CInterface.CFunctions;
 
 namespace GARTARO.ImageSdk
 {

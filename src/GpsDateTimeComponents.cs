@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Globalization;
-using CInterface = GARTARO.ImageSdk.CInterface.CFunctions;
 
 namespace GARTARO.ImageSdk
 {

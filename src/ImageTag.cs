@@ -1,5 +1,3 @@
-using CInterface = GARTARO.ImageSdk.CInterface.CFunctions;
-
 using System;
 using System.Text;
 using System.Runtime.CompilerServices;

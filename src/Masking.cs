@@ -1,5 +1,4 @@
 using System.IO;
-using CInterface = GARTARO.ImageSdk.CInterface.CFunctions;
 
 namespace GARTARO.ImageSdk
 {

@@ -1,5 +1,3 @@
-using CInterface = GARTARO.ImageSdk.CInterface.CFunctions;
-
 namespace GARTARO.ImageSdk
 {
    /// <summary>
