@@ -9,12 +9,12 @@ namespace GARTARO.ImageSdk
     /// </summary>
     public class GainAndOffsetBayerOutput
     {
-        CsC_GainAndOffsetBayerHandle mhandle = new CsC_GainAndOffsetBayerHandle();
+        CsC_GainAndOffsetBayerHandle mHandle = new CsC_GainAndOffsetBayerHandle();
         public GainAndOffsetBayerOutput(GainAndOffsetBayerOutputType type,  int fullWidth, int fullHeight)
         {
             // The type and full sensor size are fixed at allocation. Later masks and Apply calls
             // work against this handle.
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_Allocate(mhandle, (int)type, fullWidth, fullHeight));
+            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_Allocate(mHandle, (int)type, fullWidth, fullHeight));
         }
 
         /// <summary>
@@ -23,49 +23,49 @@ namespace GARTARO.ImageSdk
         /// </summary>
         ~GainAndOffsetBayerOutput()
         {
-            CsC_GainAndOffsetBayerOutput_Deallocate(mhandle);
+            CsC_GainAndOffsetBayerOutput_Deallocate(mHandle);
         }
 
         public void SetGainRed(MutableBitmapImageFloat mask)
         {
             // The last argument selects the channel: 0 red, 1 green, 2 blue, 3 all of RGB. The
             // offset setters use the same codes.
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetGainBitmap(mhandle, mask.mImageRep, mask.MutableData, 0));
+            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetGainBitmap(mHandle, mask.mImageRep, mask.MutableData, 0));
         }
 
         public void SetGainGreen(MutableBitmapImageFloat mask)
         {
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetGainBitmap(mhandle, mask.mImageRep, mask.MutableData, 1));
+            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetGainBitmap(mHandle, mask.mImageRep, mask.MutableData, 1));
         }
 
         public void SetGainBlue(MutableBitmapImageFloat mask)
         {
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetGainBitmap(mhandle, mask.mImageRep, mask.MutableData, 2));
+            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetGainBitmap(mHandle, mask.mImageRep, mask.MutableData, 2));
         }
 
         public void SetGainRGB(MutableBitmapImageFloat mask)
         {
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetGainBitmap(mhandle, mask.mImageRep, mask.MutableData, 3));
+            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetGainBitmap(mHandle, mask.mImageRep, mask.MutableData, 3));
         }
 
         public void SetOffsetRed(MutableBitmapImageFloat mask)
         {
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetOffsetBitmap(mhandle, mask.mImageRep, mask.MutableData, 0));
+            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetOffsetBitmap(mHandle, mask.mImageRep, mask.MutableData, 0));
         }
 
         public void SetOffsetGreen(MutableBitmapImageFloat mask)
         {
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetOffsetBitmap(mhandle, mask.mImageRep, mask.MutableData, 1));
+            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetOffsetBitmap(mHandle, mask.mImageRep, mask.MutableData, 1));
         }
 
         public void SetOffsetBlue(MutableBitmapImageFloat mask)
         {
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetOffsetBitmap(mhandle, mask.mImageRep, mask.MutableData, 2));
+            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetOffsetBitmap(mHandle, mask.mImageRep, mask.MutableData, 2));
         }
 
         public void SetOffsetRGB(MutableBitmapImageFloat mask)
         {
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetOffsetBitmap(mhandle, mask.mImageRep, mask.MutableData, 3));
+            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_SetOffsetBitmap(mHandle, mask.mImageRep, mask.MutableData, 3));
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace GARTARO.ImageSdk
         /// </summary>
         public void Apply(SensorBayerOutput bayerImage, CoarseInterpolation interpolation = GeneratedC.CoarseInterpolation.Bilinear)
         {
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_Apply(mhandle, bayerImage.mImageRep, bayerImage.Data, (int)interpolation));
+            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_Apply(mHandle, bayerImage.mImageRep, bayerImage.Data, (int)interpolation));
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace GARTARO.ImageSdk
         public GainAndOffsetBayerOutputType GetType()
         {
             int type;
-            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_GetType(mhandle, out type));
+            Sdk.ThrowIfError(CsC_GainAndOffsetBayerOutput_GetType(mHandle, out type));
             return (GainAndOffsetBayerOutputType)type;
         }
     }

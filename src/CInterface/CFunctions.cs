@@ -2330,7 +2330,7 @@ namespace GARTARO.ImageSdk.CInterface
                     //unbox & unpin
                     var buffer = gAllocHandles[allocator].buffers[0].buffer;
                     gAllocHandles[allocator].buffers.Clear();
-                    allocator.mBufferPtr = (IntPtr)(0);
+                    allocator.mBufferPtr = IntPtr.Zero;
                     return buffer;
                 }
             }
@@ -2380,7 +2380,7 @@ namespace GARTARO.ImageSdk.CInterface
                         hndl.handle.Free();
                     }
                     gAllocHandles[allocator].buffers.Clear();
-                    allocator.mBufferPtr = (IntPtr)(0);
+                    allocator.mBufferPtr = IntPtr.Zero;
                     gAllocHandles.Remove(allocator);
                 }
             }
