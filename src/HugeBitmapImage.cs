@@ -73,7 +73,7 @@ namespace GARTARO.ImageSdk
         public IntPtr Pointer { get; }
 
         internal ReleaseFunction Cleaner;
-        private long seekPointer;
+        private long position;
 
         public override bool CanRead => true;
 
@@ -83,7 +83,7 @@ namespace GARTARO.ImageSdk
 
         public override long Length => Size;
 
-        public override long Position { get => seekPointer; set => seekPointer = value; }
+        public override long Position { get => position; set => position = value; }
 
         public override void Flush()
         {
@@ -92,13 +92,13 @@ namespace GARTARO.ImageSdk
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            var p = IntPtr.Add(Pointer, (int)seekPointer);
+            var p = IntPtr.Add(Pointer, (int)position);
             // Clamps the read to the bytes left. With Size 100, position 90 and count 32, it
             // copies 10 bytes and moves the position to 100. At the end it returns 0.
-            var len = count > Size - seekPointer ? Size - seekPointer : count;
+            var len = count > Size - position ? Size - position : count;
 
             System.Runtime.InteropServices.Marshal.Copy(p, buffer, offset, (int)len);
-            seekPointer += len;
+            position += len;
             return (int)len;
         }
 
@@ -108,18 +108,18 @@ namespace GARTARO.ImageSdk
             {
                 case System.IO.SeekOrigin.Begin:
                     // Begin and Current clamp positions at or past the end to Size - 1.
-                    seekPointer = (offset >= Size) ? Size - 1 : offset;
+                    position = (offset >= Size) ? Size - 1 : offset;
                     break;
                 case System.IO.SeekOrigin.Current:
-                    seekPointer = ((seekPointer + offset) >= Size) ? Size - 1 : (seekPointer + offset);
+                    position = ((position + offset) >= Size) ? Size - 1 : (position + offset);
                     break;
                 case System.IO.SeekOrigin.End:
-                    seekPointer = ((Size + offset) > Size) ? seekPointer : (Size + offset);
+                    position = ((Size + offset) > Size) ? position : (Size + offset);
                     break;
                 default:
                     break;
             }
-            return seekPointer;
+            return position;
         }
 
         public override void SetLength(long value)
@@ -229,7 +229,7 @@ namespace GARTARO.ImageSdk
 
         internal NativeMemoryRef(long size, IntPtr ptr, ReleaseFunction cleaner)
         {
-            seekPointer = 0;
+            position = 0;
             Size = size;
             Pointer = ptr;
             Cleaner = cleaner;

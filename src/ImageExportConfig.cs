@@ -146,10 +146,9 @@ namespace GARTARO.ImageSdk
                 List<CsC_GeoTiffField> rawList = new List<CsC_GeoTiffField>();
                 foreach (GeoTiffField item in geoTiffFieldList)
                 {
-                    List<GCHandle> list;
                     // Nested handles are collected here so that a single list frees everything,
                     // including the per-field arrays.
-                    var field = item.convert(out list);
+                    var field = item.convert(out List<GCHandle> list);
                     rawList.Add(field);
                     garbageHandler.AddRange(list);
                 }

@@ -130,8 +130,7 @@ namespace GARTARO.ImageSdk
                   // DOUBLE reads the 8-byte payload; FLOAT reinterprets the 32-bit inline value.
                   return BitConverter.ToDouble(this.Data, 0);
                case ImageTagType.ifdFLOAT:
-                  Single _value = BitConverter.ToSingle(BitConverter.GetBytes(this.mValue), 0);
-                  return _value;
+                  return BitConverter.ToSingle(BitConverter.GetBytes(this.mValue), 0);
             }
             throw new System.TypeAccessException(string.Format("Could not convert image tag ({0}) to a double type!", this.Type));
          }
