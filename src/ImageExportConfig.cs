@@ -53,7 +53,7 @@ namespace GARTARO.ImageSdk
             switch (cfg.includeDistortionParameters)
             {
                 // Only native value 1 maps to pix4d; any other code falls back to none.
-                case 1:
+                case (int)CsC_DistortionParamType.pix4d:
                     includeDistortionParameters = DistortionParamType.pix4d;
                     break;
                 default:
@@ -117,10 +117,10 @@ namespace GARTARO.ImageSdk
             switch (this.includeDistortionParameters)
             {
                 case DistortionParamType.pix4d:
-                    result.includeDistortionParameters = 1;
+                    result.includeDistortionParameters = (int)CsC_DistortionParamType.pix4d;
                     break;
                 default:
-                    result.includeDistortionParameters = 0;
+                    result.includeDistortionParameters = (int)CsC_DistortionParamType.none;
                     break;
             }
 
